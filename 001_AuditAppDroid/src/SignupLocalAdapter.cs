@@ -3,7 +3,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using AuditApp.Droid.Activities;
-using AuditApp.Droid.Repositories.DbModels;
+using static AuditApp.Droid.Repositories.DbModels;
 using System;
 using System.Collections.Generic;
 

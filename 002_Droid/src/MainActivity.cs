@@ -25,6 +25,8 @@ using Syncfusion.Licensing;
 using System.Collections;
 using Droid.Activities;
 using Droid.Helpers;
+using AuditApp.Droid.Helpers;
+using AuditApp.Droid.Activities;
 
 namespace Droid
 {
@@ -168,6 +170,14 @@ namespace Droid
                         // Finishing removes this screen from the back stack, so back from sync
                         // does not return here.
                         this.Finish();
+                        break;
+
+                    case Resource.Id.nav_local_audits:
+                        StartActivity(typeof(AuditLocal));
+                        break;
+
+                    case Resource.Id.nav_local_signups:
+                        StartActivity(typeof(SignupLocal));
                         break;
 
                     case Resource.Id.nav_logout:

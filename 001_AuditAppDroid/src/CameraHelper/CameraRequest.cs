@@ -1,4 +1,5 @@
 using System;
+using Droid.CameraHelper;
 
 namespace AuditApp.Droid.CameraHelper
 {

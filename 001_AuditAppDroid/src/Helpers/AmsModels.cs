@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SQLite;
 
 namespace AuditApp.Droid.Helpers
 {
@@ -254,6 +255,7 @@ namespace AuditApp.Droid.Helpers
         /// </summary>
         public class UploadSubContractorModel
         {
+            [PrimaryKey]
             public int UploadSubContractorModelId { get; set; }
             public string UserID { get; set; }
             public string OperatorName { get; set; }
@@ -314,6 +316,7 @@ namespace AuditApp.Droid.Helpers
             /// Documents travel inside the sign-up JSON, so each document's IsSynced flag goes with
             /// it.
             /// </summary>
+            [Ignore]
             public List<DocumentationType> Documents { get; set; }
         }
 

@@ -9,13 +9,14 @@ using Android.Views;
 using Android.Widget;
 using AuditApp.Droid.Activities;
 using AuditApp.Droid.Repositories;
-using AuditApp.Droid.Repositories.DbModels;
+using static AuditApp.Droid.Repositories.DbModels;
 using Java.Interop;
 using Plugin.Connectivity;
-using AmsModels;
+using static AuditApp.Droid.Helpers.AmsModels;
 using Acr.UserDialogs;
 using System.IO;
 using Microsoft.AppCenter.Crashes;
+using Droid.Helpers;
 
 namespace AuditApp.Droid.Helpers
 {
@@ -257,9 +258,9 @@ namespace AuditApp.Droid.Helpers
                             UserDialogs.Instance.ShowLoading("Please wait...");
                         });
 
-                        var api = new ApiHelper();
+                        var api = new WebApiHelper();
                         var returned = await api.Post("/api/ams/audit", db.DeSerializeAudit(auditUpdate.AuditObj),
-                        ApiHelper.HttpMethod.Post);
+                        WebApiHelper.HttpMethod.Post);
 
                         mContext.RunOnUiThread(() =>
                         {

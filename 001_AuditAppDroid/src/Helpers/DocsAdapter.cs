@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using Activity = Android.App.Activity;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -8,8 +9,9 @@ using Android.Support.Design.Widget;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using AmsModels;
+using static AuditApp.Droid.Helpers.AmsModels;
 using AuditApp.Droid.CameraHelper;
+using Droid.CameraHelper;
 
 namespace AuditApp.Droid.Helpers
 {

@@ -31,7 +31,7 @@ namespace AuditApp.Droid.Helpers
 
         public static async Task<string> UploadToBlobNoprogress(string filePath)
         {
-            var storageAccountString = new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
+            var storageAccountString = Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
             var blobClient = storageAccountString.CreateCloudBlobClient();
 
             var sharedPolicy = new SharedAccessAccountPolicy()
@@ -64,7 +64,7 @@ namespace AuditApp.Droid.Helpers
 
         public static async Task<string> UploadToBlob(string filePath, Activity context)
         {
-            var storageAccountString = new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
+            var storageAccountString = Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
             var blobClient = storageAccountString.CreateCloudBlobClient();
 
             var sharedPolicy = new SharedAccessAccountPolicy()
@@ -151,7 +151,7 @@ namespace AuditApp.Droid.Helpers
                 alert.SetCancelable(false);
                 _dialog = alert.Show();
 
-                var storageAccountString = new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
+                var storageAccountString = Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
                 var blobClient = storageAccountString.CreateCloudBlobClient();
 
                 var sharedPolicy = new SharedAccessAccountPolicy()

@@ -89,7 +89,7 @@ namespace AuditApp.Droid.Helpers
             else
             {
                 // Waits up to 5000 ms for the host to answer before returning false.
-                isReacheable = await CrossConnectivity.Current.IsReachable("8.8.8.8", 5000);
+                isReacheable = await CrossConnectivity.Current.IsReachable(Environment.GetEnvironmentVariable("AUDIT_REACHABILITY_HOST") ?? "8.8.8.8", 5000);
             }
 
 

@@ -1,4 +1,4 @@
-using AuditApp.Droid.Helpers.AmsModels;
+using static AuditApp.Droid.Helpers.AmsModels;
 using SQLite;
 using System;
 using System.Reflection;

@@ -1,5 +1,5 @@
 using AuditApp.Droid.Helpers;
-using AuditApp.Droid.Helpers.AmsModels;
+using static AuditApp.Droid.Helpers.AmsModels;
 using Newtonsoft.Json;
 using SQLite;
 using System;

@@ -1,4 +1,4 @@
-using AuditApp.Droid.Helpers.AmsModels;
+using static AuditApp.Droid.Helpers.AmsModels;
 using System;
 
 using Newtonsoft.Json;

@@ -11,6 +11,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Droid.Helpers;
+using AuditApp.Droid.Helpers;
 using Droid.Models;
 using Droid.Repositories;
 
@@ -80,7 +81,7 @@ namespace Droid.Activities
                 }
                 else
                 {
-                    var client = new RestClient("https://api.example/json/jsondata.asmx");
+                    var client = WebApiHelper.GetClient();
                     var request = new RestRequest("UploadSubContractorEmploymentHistory", Method.GET);
                     request.AddParameter("SubbyCode", data.SubbyCode);
                     request.AddParameter("EmployerName", txtEmployerName.Text);
@@ -165,13 +166,13 @@ namespace Droid.Activities
         {
             // ToShortDateString uses the device culture, so the text sent as DateFrom or DateTo
             // follows the phone's date format.
-            DatePickerFragmentEmp frag = DatePickerFragmentEmp.NewInstance(delegate (DateTime date) { txtDateFrom.Text = date.ToShortDateString(); });
+            DatePickerHelper frag = DatePickerHelper.NewInstance(delegate (DateTime date) { txtDateFrom.Text = date.ToShortDateString(); });
             frag.Show(FragmentManager, DatePickerFragment.TAG);
         }
 
         private void DateToSelect_OnClick(object sender, EventArgs eventArgs)
         {
-            DatePickerFragmentEmp frag = DatePickerFragmentEmp.NewInstance(delegate (DateTime date) { txtDateTo.Text = date.ToShortDateString(); });
+            DatePickerHelper frag = DatePickerHelper.NewInstance(delegate (DateTime date) { txtDateTo.Text = date.ToShortDateString(); });
             frag.Show(FragmentManager, DatePickerFragment.TAG);
         }
 

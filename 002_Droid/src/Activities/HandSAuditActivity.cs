@@ -14,6 +14,8 @@ using Android.Widget;
 
 using Droid.Helpers;
 using Droid.Models;
+using static AuditApp.Droid.Helpers.AmsModels;
+using static AuditApp.Droid.Helpers.TestApi;
 using Droid.Repositories;
 
 using Newtonsoft.Json;

@@ -8,6 +8,7 @@ using Android.Support.V7.App;
 using Android.Widget;
 
 using Droid.Helpers;
+using AuditApp.Droid.Helpers;
 using Droid.Repositories;
 using Droid.Models;
 
@@ -129,6 +130,8 @@ namespace Droid.Activities
                 else
 
                 {
+
+                    alert.Dismiss();
 
                     RunOnUiThread(() => { Toast.MakeText(this, "Invalid username or password", ToastLength.Long).Show(); });
 

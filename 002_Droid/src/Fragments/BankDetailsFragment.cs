@@ -5,7 +5,9 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using Droid.Helpers;
+using AuditApp.Droid.Helpers;
 using Droid.Models;
+using static AuditApp.Droid.Helpers.AmsModels;
 using Droid.Repositories;
 using Newtonsoft.Json;
 using System;
@@ -17,7 +19,7 @@ namespace Droid.Fragments
 {
     public class BankDetailsFragment : Fragment
     {
-        private Droid.Models.UploadSubContractorModel model;
+        private UploadSubContractorModel model;
         DatabaseService db = new DatabaseService();
         AlertsExt al = new AlertsExt();
 
@@ -126,7 +128,7 @@ namespace Droid.Fragments
                 {
                     FragmentTransaction OperatorTransaction = Activity.SupportFragmentManager.BeginTransaction();
                     var contract = new DrivingFragment();
-                    OperatorTransaction.Replace(Resource.Id.OperatorFragment, contract);
+                    OperatorTransaction.Replace(Resource.Id.content_frame, contract);
                     OperatorTransaction.AddToBackStack(null);
                     OperatorTransaction.Commit();
 
@@ -206,7 +208,7 @@ namespace Droid.Fragments
 
                                     FragmentTransaction OperatorTransaction = Activity.SupportFragmentManager.BeginTransaction();
                                     var contract = new DrivingFragment();
-                                    OperatorTransaction.Replace(Resource.Id.OperatorFragment, contract);
+                                    OperatorTransaction.Replace(Resource.Id.content_frame, contract);
                                     OperatorTransaction.AddToBackStack(null);
                                     OperatorTransaction.Commit();
 
@@ -233,7 +235,7 @@ namespace Droid.Fragments
             return view;
         }
 
-        private PageTwoResponse ValidateModel(Droid.Models.UploadSubContractorModel model)
+        private PageTwoResponse ValidateModel(UploadSubContractorModel model)
         {
             PageTwoResponse server_obj = new PageTwoResponse() { Status = false };
 

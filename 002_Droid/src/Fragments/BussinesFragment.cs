@@ -7,6 +7,7 @@ using Android.Widget;
 using Droid.Activities;
 using Droid.Helpers;
 using Droid.Models;
+using static AuditApp.Droid.Helpers.AmsModels;
 using Droid.Repositories;
 using Java.Lang;
 using System;
@@ -102,7 +103,7 @@ namespace Droid.Fragments
                     Android.Support.V4.App.FragmentTransaction transaction = Activity.SupportFragmentManager.BeginTransaction();
                     NextOfKinFragment pageFive = new NextOfKinFragment() as NextOfKinFragment;
 
-                    transaction.Replace(Resource.Id.fragment_container, pageFive);
+                    transaction.Replace(Resource.Id.content_frame, pageFive);
                     // Adding this to the back stack lets Back return to this page. OnResume then
                     // sets the title again.
                     transaction.AddToBackStack(null);

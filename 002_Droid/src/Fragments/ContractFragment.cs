@@ -6,6 +6,7 @@ using Android.Views;
 using Android.Widget;
 using Droid.Helpers;
 using Droid.Models;
+using static AuditApp.Droid.Helpers.AmsModels;
 using Droid.Repositories;
 using Syncfusion.SfPdfViewer.Android;
 using System.IO;
@@ -44,7 +45,7 @@ namespace Droid.Fragments
                 Android.Support.V4.App.FragmentTransaction transaction = Activity.SupportFragmentManager.BeginTransaction();
                 SignupFragment pageTwo = new SignupFragment() as SignupFragment;
 
-                transaction.Replace(Resource.Id.fragment_container, pageTwo);
+                transaction.Replace(Resource.Id.content_frame, pageTwo);
                 transaction.AddToBackStack(null);
                 transaction.Commit();
             };
@@ -95,7 +96,7 @@ namespace Droid.Fragments
                 Stream stream = null;
                 using (var webClient = new WebClient())
                 {
-                    var pdfData = webClient.DownloadData("https://contracts.example/" + data.SubbyContractDetails.ContractVersionFileName);
+                    var pdfData = webClient.DownloadData((System.Environment.GetEnvironmentVariable("AUDIT_CONTRACTS_URL") ?? "https://contracts.example/") + data.SubbyContractDetails.ContractVersionFileName);
                     //Steam object
 
                     if (pdfData != null && pdfData.Length > 0)

@@ -7,6 +7,7 @@ using Android.Widget;
 using Droid.Activities;
 using Droid.Helpers;
 using Droid.Models;
+using static AuditApp.Droid.Helpers.AmsModels;
 using Droid.Repositories;
 using System;
 using System.Linq;
@@ -201,7 +202,7 @@ namespace Droid.Fragments
 
                     BussinesFragment pageFour = new BussinesFragment() as BussinesFragment;
 
-                    transaction.Replace(Resource.Id.fragment_container, pageFour);
+                    transaction.Replace(Resource.Id.content_frame, pageFour);
                     transaction.AddToBackStack(null);
                     transaction.Commit();
 

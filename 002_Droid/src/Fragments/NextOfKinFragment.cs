@@ -6,6 +6,7 @@ using Android.Views;
 using Android.Widget;
 using Droid.Activities;
 using Droid.Models;
+using static AuditApp.Droid.Helpers.AmsModels;
 using Droid.Repositories;
 
 namespace Droid.Fragments

@@ -5,6 +5,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Droid.Models;
+using static AuditApp.Droid.Helpers.AmsModels;
 using Droid.Repositories;
 using Newtonsoft.Json;
 using RestSharp;
@@ -13,7 +14,7 @@ namespace Droid.Helpers
 {
     public class WebApiHelper
     {
-        private const string url = "https://service.example/json/jsondata.asmx/";
+        private static readonly string url = Environment.GetEnvironmentVariable("AUDIT_API_URL") ?? "https://service.example/json/jsondata.asmx/";
         private const string apiKey = "YOUR_API_KEY";
 
         private RestClient client = new RestClient(url);

@@ -11,6 +11,7 @@ using Android.Views;
 using Android.Widget;
 using Droid.Activities;
 using Droid.Models;
+using static AuditApp.Droid.Helpers.AmsModels;
 using Newtonsoft.Json;
 using SQLite;
 
@@ -316,7 +317,7 @@ namespace Droid.Repositories
         /// Replaces the whole set of document types with the given list; an empty list leaves an
         /// empty table, and a null list ends in the catch after the old rows are already gone.
         /// </summary>
-        public DbResponse Add_DocumentTypes(List<DocumentsActivity.DocumentType> model)
+        public DbResponse Add_DocumentTypes(List<DocumentationType> model)
         {
             DbResponse result = new DbResponse { Status = false };
             try
@@ -324,8 +325,8 @@ namespace Droid.Repositories
                 SQLiteConnection db = new SQLiteConnection(path);
                 lock (databaseLock)
                 {
-                    db.DropTable<DocumentsActivity.DocumentType>();
-                    db.CreateTable<DocumentsActivity.DocumentType>();
+                    db.DropTable<DocumentationType>();
+                    db.CreateTable<DocumentationType>();
 
                     foreach(var doc in model)
                     {
@@ -344,14 +345,14 @@ namespace Droid.Repositories
             }
         }
 
-        public List<DocumentsActivity.DocumentType> Get_DocumentTypes()
+        public List<DocumentationType> Get_DocumentTypes()
         {
             try
             {
                 SQLiteConnection db = new SQLiteConnection(path);
                 lock (databaseLock)
                 {
-                    var list = db.Table<DocumentsActivity.DocumentType>().ToList();
+                    var list = db.Table<DocumentationType>().ToList();
                     db.Close();
                     return list;
                 }
@@ -370,7 +371,7 @@ namespace Droid.Repositories
                 SQLiteConnection db = new SQLiteConnection(path);
                 lock (databaseLock)
                 {
-                    db.DropTable<DocumentsActivity.DocumentType>();
+                    db.DropTable<DocumentationType>();
                     db.Close();
                     result.Status = true;
                     return result;
