@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using AndroidHost;
 using Droid.Activities;
@@ -38,6 +39,30 @@ namespace AuditApp.Tests
             device.Do("type editText2 " + Email);
             device.Do("type editText3 " + Password);
             return device.Do("click button1");
+        }
+
+        /// <summary>
+        /// Runs the commands in order and returns the last screen.
+        /// </summary>
+        public static string Run(Device device, params string[] commands)
+        {
+            string screen = device.Screen;
+            foreach (var command in commands)
+            {
+                screen = device.Do(command);
+                Assert.DoesNotContain("error:", screen);
+            }
+            return screen;
+        }
+
+        /// <summary>
+        /// A stored sub-contractor for the screens that start from the list.
+        /// </summary>
+        public static global::Droid.Models.SubContractors AddSubContractor(string code)
+        {
+            var db = new global::Droid.Repositories.DatabaseService();
+            db.Add_SubContractor(new global::Droid.Models.SubContractors { SubbyCode = code, OperatorName = "Jo Bloggs" });
+            return db.Get_SubContractors().Single(x => x.SubbyCode == code);
         }
 
         public static string Service(string path)
