@@ -75,6 +75,18 @@ namespace AuditApp.Tests
         }
 
         [Fact]
+        public void LocalAudits_AreAnEmptyListAfterAnAuditScreenWasOpened()
+        {
+            var device = TestApp.NewDevice();
+            TestApp.LogIn(device);
+            var subby = TestApp.AddSubContractor("SC-LIST");
+
+            var screen = TestApp.Run(device, "start DvlaAuditActivity SubbyId=" + subby.SubContractorsId, "back", "menu nav_local_audits");
+
+            Assert.Contains("lvAudits ListView 0 rows", screen);
+        }
+
+        [Fact]
         public void LocalAudit_BelowApi26_UploadsUnderTheLoadingOverlay()
         {
             var device = TestApp.NewDevice(25);

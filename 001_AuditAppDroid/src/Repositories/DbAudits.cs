@@ -77,7 +77,7 @@ namespace AuditApp.Droid.Repositories
                 lock (databaseLock)
                 {
 
-                    if (!DatabaseService.IsTableExists(connection, "AuditTemp"))
+                    if (!DatabaseService.IsTableExists(connection, "AuditHelper"))
                     {
                         connection.CreateTable<DbModels.AuditHelper>();
                     }
@@ -110,7 +110,7 @@ namespace AuditApp.Droid.Repositories
                 lock (databaseLock)
                 {
 
-                    if (!DatabaseService.IsTableExists(connection, "AuditTemp"))
+                    if (!DatabaseService.IsTableExists(connection, "AuditHelper"))
                     {
                         connection.CreateTable<DbModels.AuditHelper>();
                     }
@@ -142,7 +142,7 @@ namespace AuditApp.Droid.Repositories
                 lock (databaseLock)
                 {
 
-                    if (!DatabaseService.IsTableExists(connection, "AuditTemp"))
+                    if (!DatabaseService.IsTableExists(connection, "AuditHelper"))
                     {
                         connection.CreateTable<DbModels.AuditHelper>();
                     }

@@ -87,7 +87,7 @@ namespace Droid.Activities
 
             {
 
-                // The wait dialog is kept in alert so Login can dismiss it on success.
+                // The wait dialog is kept in alert so Login can dismiss it when the answer comes.
                 RunOnUiThread(() => { alert = ShowAlert(this, "Please wait...", Resource.Drawable.btn_rounded); });
 
 

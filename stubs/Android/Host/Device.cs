@@ -63,7 +63,15 @@ public sealed class Device
     public List<string> LogLines { get; } = new List<string>();
     public List<string> Toasts { get; } = new List<string>();
     public Activity CurrentActivity => Stack.Count > 0 ? Stack[Stack.Count - 1] : null;
-    public string Screen => ScreenWriter.Render(this);
+    public string Screen
+    {
+        get
+        {
+            string text = null;
+            Execute(() => text = ScreenWriter.Render(this));
+            return text ?? "== crashed while drawing: " + LogLines.LastOrDefault() + "\n";
+        }
+    }
     public string Overlay { get; set; }
 
     internal Assembly AppAssembly { get; }
