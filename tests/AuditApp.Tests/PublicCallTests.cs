@@ -105,6 +105,15 @@ namespace AuditApp.Tests
         }
 
         [Fact]
+        public void SampleSize_IsTheLargestPowerOfTwoThatKeepsTheRequestedSize()
+        {
+            var photo = new Android.Graphics.BitmapFactory.Options { OutWidth = 4000, OutHeight = 3000 };
+
+            Assert.Equal(4, FileUpload.calculateInSampleSize(photo, 1000, 750));
+            Assert.Equal(1, FileUpload.calculateInSampleSize(photo, 4000, 3000));
+        }
+
+        [Fact]
         public void Serialize_RoundTripsAString()
         {
             var bytes = AuditApp.Droid.Repositories.DatabaseService.Serialize("audit 37");

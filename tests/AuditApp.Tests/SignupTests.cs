@@ -109,7 +109,9 @@ namespace AuditApp.Tests
             var subby = new Store().Get_SubContractors().Single();
             Assert.Contains("\"Pat Signer (" + subby.SubbyCode + ")\"", screen);
             Assert.Contains("Images: 2", screen);
-            Assert.Contains("OperatorName=\"Pat Signer\"", TestApp.Service("/log"));
+            var upload = TestApp.Service("/log").Split('\n').Single(x => x.Contains("OperatorName=\"Pat Signer\""));
+            Assert.Contains("PreferredCommunication=\"1\"", upload);
+            Assert.Contains("InsuranceExcessBand=\"1\"", upload);
         }
 
         [Fact]
