@@ -152,17 +152,17 @@ namespace Droid
                             {
                                 ReplaceFragment(mContractFragment);
                             }
+
+                            // This title is set whether the signup actually opened or the
+                            // pending-entry dialog is still waiting; the no-internet alert keeps
+                            // the previous screen's title.
+                            SupportActionBar.Title = "Personal Detail (1/5)";
                         }
                         else
                         {
                             var ext = new AlertsExt();
                             _dialog = ext.ShowNoInternetError("Internet connection is required to continue. Please make sure your connection is active and try again.", this);
                         }
-
-                        // This title is set whether the signup actually opened, the pending-entry
-                        // dialog is still waiting, or the no-internet alert was shown, so it can
-                        // show while the previous screen stays in place.
-                        SupportActionBar.Title = "Personal Detail (1/5)";
                         break;
 
                     case Resource.Id.nav_sync_data:

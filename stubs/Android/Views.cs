@@ -2,6 +2,7 @@
 // visibility, enabled state, click listeners, focus and touch events; the layout inflater; menus.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Util;
 using AndroidHost;
@@ -13,6 +14,16 @@ namespace Android.Views
         Visible = 0,
         Invisible = 4,
         Gone = 8
+    }
+
+    public static class ViewRootImpl
+    {
+        public class CalledFromWrongThreadException : Exception
+        {
+            public CalledFromWrongThreadException(string message) : base(message)
+            {
+            }
+        }
     }
 
     public class View : Java.Lang.Object
@@ -51,6 +62,21 @@ namespace Android.Views
 
         public void Invalidate()
         {
+        }
+
+        // Views in a window (an activity's or a showing dialog's) belong to the UI thread, as on Android.
+        internal void CheckThread()
+        {
+            var root = this;
+            while (root.ParentGroup != null)
+            {
+                root = root.ParentGroup;
+            }
+            var device = Device.Current;
+            if (device != null && !device.IsUiThread && (root.IsDecor || device.Dialogs.ToArray().Any(d => d.IsShowing && d.Content == root)))
+            {
+                throw new ViewRootImpl.CalledFromWrongThreadException("Only the original thread that created a view hierarchy can touch its views.");
+            }
         }
 
         internal bool AttachedToWindow

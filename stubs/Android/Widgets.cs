@@ -43,7 +43,11 @@ namespace Android.Widget
         public string Text
         {
             get => text;
-            set => Replace(0, text.Length, value ?? "", 0);
+            set
+            {
+                CheckThread();
+                Replace(0, text.Length, value ?? "", 0);
+            }
         }
 
         // Replaces text[start..end) through the input filters, moves the cursor, tells the text watchers.

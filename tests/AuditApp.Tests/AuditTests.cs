@@ -41,11 +41,19 @@ namespace AuditApp.Tests
 
             Assert.Contains("DVLA: done", TestApp.Run(device, "click button2"));
             var log = TestApp.Service("/log");
-            var header = Regex.Match(log, "CreateAuditResponseHeader AuditVersionID=\"371\".*OperatorCode=\"SC-DVLA\".*\"AuditResponseHeaderID\":\"(\\d+)\"").Groups[1].Value;
+            var header = Regex.Match(log, "CreateAuditResponseHeader AuditVersionID=\"371\".*CustomerCode=\"8000\" VehicleReg=\"\" OperatorCode=\"SC-DVLA\".*\"AuditResponseHeaderID\":\"(\\d+)\"").Groups[1].Value;
             var items = log.Split('\n').Where(x => x.Contains("CreateAuditReponseItem") && x.Contains("HeaderID=\"" + header + "\"")).ToList();
             Assert.Equal(5, items.Count);
             Assert.Contains(items, x => x.Contains("ItemID=\"370101\" QuestionResponse=\"No\" Notes=\"scratched\" file="));
             Assert.Single(items, x => x.Contains("file="));
+
+            // An answer the service refuses keeps the screen open to try again.
+            var temp = new Store().Get_AuditTemp("SC-DVLA");
+            temp.SavedAuditQuestionsStr = temp.SavedAuditQuestionsStr.Replace("370102", "379999");
+            new Store().Update_AuditTemp(temp);
+            screen = TestApp.Run(device, "start DvlaAuditActivity SubbyId=" + subby.SubContractorsId, "click button2");
+            Assert.Contains("toast \"The audit could not be uploaded. Please try again.\"", screen);
+            Assert.StartsWith("== DvlaAuditActivity", screen);
         }
 
         [Fact]
@@ -63,7 +71,7 @@ namespace AuditApp.Tests
             screen = TestApp.Run(device, "click button2");
             Assert.Contains("H&S: done", screen);
             Assert.Contains("DVLA: to do", screen);
-            Assert.Matches("CreateAuditResponseHeader AuditVersionID=\"331\".*OperatorCode=\"SC-HS\"", TestApp.Service("/log"));
+            Assert.Matches("CreateAuditResponseHeader AuditVersionID=\"331\".*CustomerCode=\"8000\" VehicleReg=\"\" OperatorCode=\"SC-HS\"", TestApp.Service("/log"));
         }
 
         [Fact]

@@ -93,7 +93,14 @@ namespace AuditApp.Tests
             TestApp.LogIn(device);
             var paths = StoredAudit(device);
 
+            // A photo that cannot be read ends the attempt without leaving the overlay up.
+            File.Delete(paths[0]);
             var screen = TestApp.Run(device, "start AuditLocal", "row lvAudits 0", "button Upload Now");
+            Assert.Contains("toast \"An error has occured\"", screen);
+            Assert.DoesNotContain("loading", screen);
+
+            Picture(device, "q1.jpg");
+            screen = TestApp.Run(device, "row lvAudits 0", "button Upload Now");
             Assert.Contains("checkcircleic", screen);
             Assert.DoesNotContain("loading", screen);
             AssertUploaded(paths);

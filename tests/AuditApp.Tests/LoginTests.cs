@@ -21,9 +21,17 @@ namespace AuditApp.Tests
             Assert.Contains("toast \"Invalid username or password\"", screen);
             Assert.StartsWith("== LoginActivity", screen);
 
+            // With no connection the call fails: the wait dialog closes with a message.
+            screen = TestApp.Run(device, "network off", "click button1");
+            Assert.Contains("toast \"Unable to log in. Please check your connection and try again.\"", screen);
+            Assert.DoesNotContain("Please wait...", screen);
+            TestApp.Run(device, "network on");
+
             screen = TestApp.LogIn(device);
             Assert.StartsWith("== MainActivity", screen);
             Assert.Contains("txtHeaderUsername TextView \"Alex Auditor\"", screen);
+            // The password goes in a POST body, never in a URL.
+            Assert.DoesNotContain("GET AuditUserLogin", TestApp.Service("/log"));
 
             // Started again while logged in, the app goes straight to the main screen.
             Assert.StartsWith("== MainActivity", device.Start());

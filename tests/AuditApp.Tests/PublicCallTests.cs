@@ -53,10 +53,17 @@ namespace AuditApp.Tests
             Assert.Equal(new[] { "1", "0", "-1", "none" }, items.Select(i => (string)i["QuestionResponse"]));
             Assert.Equal(new[] { true, false, false, false }, items.Select(i => (bool)i["HasFile"]));
             Assert.Contains("\"Completed\":true", header.ToJsonString());
+
+            // An answer the service refuses leaves the audit uncompleted.
+            audit.OperatorNumber = "SC-API-REFUSED";
+            audit.AuditGroups[1].AuditGroupQuestions[0].AITEM = "379999";
+            Assert.False(Task.Run(() => new TestApi().Test(audit)).Result);
+            var refused = JsonNode.Parse(TestApp.Service("/state"))["AuditHeaders"].AsArray().Last(h => h.ToJsonString().Contains("SC-API-REFUSED"));
+            Assert.Contains("\"Completed\":false", refused.ToJsonString());
         }
 
         [Fact]
-        public void FileUpload_PutsTheFileInTheImagesContainer_OrReportsAMissingFile()
+        public void FileUpload_PutsTheFileInTheImagesContainer_OrReportsAFailedUpload()
         {
             var device = TestApp.NewDevice();
             TestApp.LogIn(device);
@@ -67,13 +74,31 @@ namespace AuditApp.Tests
             using (var http = new HttpClient())
             {
                 var plain = Task.Run(() => FileUpload.UploadToBlobNoprogress(path)).Result;
-                var progress = Task.Run(() => FileUpload.UploadToBlobProgress(path, device.CurrentActivity)).Result;
+                // Started on the UI thread, as the app starts it; its dialog is updated there.
+                var progress = FileUpload.UploadToBlobProgress(path, device.CurrentActivity).Result;
+                var withDialog = Task.Run(() => FileUpload.UploadToBlob(path, device.CurrentActivity));
+                device.Do("show");
                 Assert.Equal(bytes, http.GetByteArrayAsync(plain).Result);
                 Assert.Equal(bytes, http.GetByteArrayAsync(progress).Result);
+                Assert.Equal(bytes, http.GetByteArrayAsync(withDialog.Result).Result);
             }
+            Assert.DoesNotContain("txtProgress", device.Do("show"));
 
             Assert.Null(Task.Run(() => FileUpload.UploadToBlobProgress(Path.Combine(device.Folder, "missing.jpg"), device.CurrentActivity)).Result);
             Assert.Contains(device.LogLines, x => x.Contains("Upload File with progress"));
+
+            // Blocks the storage refuses give no URL, and the dialog closes.
+            var storage = Environment.GetEnvironmentVariable("AUDIT_STORAGE");
+            Environment.SetEnvironmentVariable("AUDIT_STORAGE", System.Text.RegularExpressions.Regex.Replace(storage, "AccountKey=[^;]*", "AccountKey=" + Convert.ToBase64String(new byte[64])));
+            try
+            {
+                Assert.Null(FileUpload.UploadToBlobProgress(path, device.CurrentActivity).Result);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("AUDIT_STORAGE", storage);
+            }
+            Assert.DoesNotContain("txtProgress", device.Do("show"));
         }
 
         [Fact]

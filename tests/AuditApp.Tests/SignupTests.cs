@@ -37,6 +37,15 @@ namespace AuditApp.Tests
             Assert.Contains("btnAcceptContract Button \"You must accept contract\" disabled", screen);
             Assert.Contains("btnAcceptContract Button \"Next\"", TestApp.Run(device, "check switchTerms on"));
             Assert.Contains("btnAcceptContract Button \"You must accept contract\" disabled", TestApp.Run(device, "check switchTerms off"));
+
+            // A contract the service cannot give closes the wait dialog with a message.
+            var store = new Store();
+            var cache = store.Get_CachData();
+            cache.SubbyContractDetails.ContractVersionFileName = "missing.pdf";
+            store.Add_CachData(cache);
+            screen = TestApp.Run(device, "menu nav_Home", "menu nav_new_signup");
+            Assert.Contains("toast \"The contract could not be loaded. Please check your connection and try again.\"", screen);
+            Assert.DoesNotContain("Please wait...", screen);
         }
 
         [Fact]
@@ -63,6 +72,8 @@ namespace AuditApp.Tests
             Assert.Equal("123456", signup.BankSortCode);
             Assert.Equal("2 - Standard", signup.InsuranceExcessBand);
             Assert.Equal("GB123", signup.VatNumber);
+            Assert.Contains("spInsuranceExcessBand Spinner [2 - Standard]", TestApp.Run(device, "back", "back"));
+            TestApp.Run(device, "click btnSubmitOperatorPageThree", "click btnSubmitOperatorPageFour");
 
             Assert.Contains("Name is required", TestApp.Run(device, "click btnSubmitOperatorPageFive"));
             Assert.Contains("Contact number is required", TestApp.Run(device, "button Close", "type txtNextOfKinName Ann Bloggs", "click btnSubmitOperatorPageFive"));
@@ -81,7 +92,11 @@ namespace AuditApp.Tests
 
             Assert.Contains("You only get 2 payments by cheque then you must update us with bank account.", TestApp.Run(device, "select spBankPaymentType Cheque"));
 
-            var screen = TestApp.Run(device, "button OK", "select spBankPaymentType Bank account", "type txtBankName Bank", "type txtBankAccountNumber 12345678", "type txtBankSortCode 112233", "click btnSubmitOperatorPageTwo");
+            var screen = TestApp.Run(device, "button OK", "select spBankPaymentType Bank account", "click btnSubmitOperatorPageTwo");
+            Assert.Contains("Bank name is required", screen);
+            Assert.DoesNotContain("Please wait...", screen);
+
+            screen = TestApp.Run(device, "button Close", "type txtBankName Bank", "type txtBankAccountNumber 12345678", "type txtBankSortCode 112233", "click btnSubmitOperatorPageTwo");
             Assert.Contains("Bank details already in use.", screen);
             Assert.Null(new Store().Get_Signup().BankAccountNumber);
         }

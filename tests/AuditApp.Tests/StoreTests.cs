@@ -38,16 +38,17 @@ namespace AuditApp.Tests
         }
 
         [Fact]
-        public void LoginData_WithAnUnreachableLogo_FailsAndKeepsNoUser()
+        public void LoginData_WithAnUnreachableLogo_FailsAndKeepsTheEarlierLogin()
         {
             TestApp.NewDevice();
             var db = new Store();
+            db.Add_LoginData(Company(Logo()), new UserLoginResponseData { AuditUserName = "First" });
 
-            var response = db.Add_LoginData(Company("http://127.0.0.1:1/logo.png"), new UserLoginResponseData { AuditUserName = "First" });
+            var response = db.Add_LoginData(Company("http://127.0.0.1:1/logo.png"), new UserLoginResponseData { AuditUserName = "Second" });
 
             Assert.False(response.Status);
             Assert.NotEmpty(response.Message);
-            Assert.Null(db.Get_UserData());
+            Assert.Equal("First", db.Get_UserData().AuditUserName);
         }
 
         [Fact]

@@ -292,7 +292,12 @@ namespace AuditApp.Droid.Helpers
                         };
                         Crashes.TrackError(ex, properties);
                         // Any exception, including a failed upload or post, ends the attempt with
-                        // a generic toast; URLs saved before the failure remain stored.
+                        // a generic toast and no loading overlay; URLs saved before the failure
+                        // remain stored.
+                        mContext.RunOnUiThread(() =>
+                        {
+                            UserDialogs.Instance.HideLoading();
+                        });
                         Toast.MakeText(mContext, "An error has occured", ToastLength.Short).Show();
                     }
 

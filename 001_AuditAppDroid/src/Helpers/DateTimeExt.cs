@@ -6,9 +6,8 @@ namespace AuditApp.Droid.Helpers
     {
         public static DateTime GetGMTDateTime()
         {
-            // Looks up a Windows-style zone id; platforms that only know IANA ids throw
-            // TimeZoneNotFoundException.
-            TimeZoneInfo TimeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time");
+            // UK time, by the IANA zone id that Android knows.
+            TimeZoneInfo TimeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById("Europe/London");
             DateTime GMTTime = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, TimeZoneInfo);
             return GMTTime;
         }

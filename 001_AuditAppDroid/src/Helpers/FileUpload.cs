@@ -83,17 +83,28 @@ namespace AuditApp.Droid.Helpers
             var blob = container.GetBlockBlobReference(newFileName);
             blob.Properties.ContentType = "image/jpeg";
 
+            // The URL is returned once the upload, started on the UI thread for its dialog, is done.
+            var upload = new TaskCompletionSource<bool>();
             context.RunOnUiThread(async () => {
-                await ProcessUpload(blob, filePath, context);
+                try
+                {
+                    await ProcessUpload(blob, filePath, context);
+                    upload.SetResult(true);
+                }
+                catch (Exception ex)
+                {
+                    upload.SetException(ex);
+                }
             });
+            await upload.Task;
 
             return ImageUrl;
         }
 
         /// <summary>
         /// Shows a dialog the user cannot cancel, with a percent label and a bar. It uploads
-        /// through FileStreamHelper so each read reports the stream position, then dismisses the
-        /// dialog and stores the blob URL in ImageUrl.
+        /// through FileStreamHelper so each read reports the stream position on the UI thread,
+        /// then dismisses the dialog, also on failure, and stores the blob URL in ImageUrl.
         /// </summary>
         public static async Task ProcessUpload(CloudBlockBlob blob, string filePath, Activity context)
         {
@@ -112,15 +123,27 @@ namespace AuditApp.Droid.Helpers
             txtProgress.Text = "0";
             progress.SetProgress(0, true);
 
-            using (fs = new FileStreamHelper(filePath, FileMode.Open, (current) =>
+            try
             {
-                // Percent is position over file length, so 8500 of 17000 bytes shows "50%".
-                txtProgress.Text = (Math.Round((double)current / fs.Length * 100, 0)).ToString() + "%";
-                progress.SetProgress(Convert.ToInt32(Math.Round((double)current / fs.Length * 100, 0)), true);
+                using (fs = new FileStreamHelper(filePath, FileMode.Open, (current) =>
+                {
+                    // Percent is position over file length, so 8500 of 17000 bytes shows "50%".
+                    var percent = Math.Round((double)current / fs.Length * 100, 0);
+                    context.RunOnUiThread(() =>
+                    {
+                        txtProgress.Text = percent.ToString() + "%";
+                        progress.SetProgress(Convert.ToInt32(percent), true);
+                    });
 
-            }))
+                }))
+                {
+                    await blob.UploadFromStreamAsync(fs);
+                }
+            }
+            catch (Exception)
             {
-                await blob.UploadFromStreamAsync(fs);
+                _dialog.Dismiss();
+                throw;
             }
 
             _dialog.Dismiss();
@@ -128,16 +151,17 @@ namespace AuditApp.Droid.Helpers
         }
 
         /// <summary>
-        /// Uploads the file in fixed 17000-byte blocks with PutBlock, updating the dialog after
-        /// each block, then commits the block list. Returns the blob URL, or null after the
-        /// exception is reported to App Center.
+        /// Uploads the file in fixed 17000-byte blocks with PutBlock, updating the dialog on the UI
+        /// thread after each block, then commits the block list. Returns the blob URL, or null
+        /// after the exception, a failed block or commit among them, is reported to App Center
+        /// and the dialog is dismissed.
         /// </summary>
         public static async Task<string> UploadToBlobProgress(string filePath, Context context)
         {
+            AlertDialog _dialog = null;
             try
             {
                 string percentHelper = "0";
-                AlertDialog _dialog = null;
                 AlertDialog.Builder alert = new AlertDialog.Builder(context);
                 LayoutInflater inflater = LayoutInflater.From(context);
                 View layout = inflater.Inflate(Resource.Layout.CustomAlertDialog, null);
@@ -216,6 +240,9 @@ namespace AuditApp.Droid.Helpers
                     var t1 = blob.PutBlockAsync(newBlockID, new MemoryStream(blockData), null);
                     await t1.ContinueWith((t) =>
                     {
+                        // A failed block ends the upload here.
+                        t.GetAwaiter().GetResult();
+
                         // The counters move on only after the block has been sent, so the next
                         // read starts where this block ended.
                         bytesUploaded += bytesToRead;
@@ -226,11 +253,16 @@ namespace AuditApp.Droid.Helpers
                         // The "P" format multiplies by 100 and adds a percent sign. The sign is
                         // stripped below so the number can be parsed for the bar.
                         percentHelper = (bytesUploaded / (double)fileSize).ToString("P");
-                        txtProgress.Text = percentHelper;
+                        var percentText = percentHelper;
 
                         percentHelper = percentHelper.Replace("%", "");
 
-                        progress.SetProgress(Convert.ToInt32(Math.Round(Convert.ToDouble(percentHelper), 0)), true);
+                        var percent = Convert.ToInt32(Math.Round(Convert.ToDouble(percentHelper), 0));
+                        ((Activity)context).RunOnUiThread(() =>
+                        {
+                            txtProgress.Text = percentText;
+                            progress.SetProgress(percent, true);
+                        });
                         mre.Set();
                     });
                     mre.WaitOne();
@@ -242,7 +274,8 @@ namespace AuditApp.Droid.Helpers
                 var t2 = blob.PutBlockListAsync(blockIds);
                 await t2.ContinueWith((t) =>
                 {
-                    // File has been uploaded
+                    // File has been uploaded, unless the commit failed
+                    t.GetAwaiter().GetResult();
                     _dialog.Dismiss();
                 });
 
@@ -261,6 +294,7 @@ namespace AuditApp.Droid.Helpers
                 };
 
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, props);
+                _dialog?.Dismiss();
                 return null;
             }
         }

@@ -53,8 +53,8 @@ namespace AuditApp.Droid.Helpers
         }
 
         /// <summary>
-        /// Returns true only when CompleteAuditResponse succeeds; per-question failures do not
-        /// change the result.
+        /// Returns true only when every question is posted and CompleteAuditResponse succeeds; a
+        /// failed question leaves the audit uncompleted.
         /// </summary>
         public async Task<bool> Test(AmsModels.Audit model)
         {
@@ -120,8 +120,8 @@ namespace AuditApp.Droid.Helpers
                                     {
                                         // Downloads the photo synchronously and in full before
                                         // building the request.
-                                        WebClient webClient = new WebClient();
                                         byte[] bytes;
+                                        using (WebClient webClient = new WebClient())
                                         using (MemoryStream stream = new MemoryStream(webClient.DownloadData(question.ImageUrl)))
                                         {
                                             bytes = stream.ToArray();
@@ -174,7 +174,7 @@ namespace AuditApp.Droid.Helpers
                                     else
                                     {
                                         // Collects failures with the question order and server
-                                        // body; outStr is never returned.
+                                        // body; any failure skips the completion below.
                                         outStr += "Q: " + question.Order.ToString() + "ERROR: " + resp.Content + ", ";
                                     }
                                 }
@@ -183,6 +183,11 @@ namespace AuditApp.Droid.Helpers
                     }
                 }
             
+
+                if (outStr != "")
+                {
+                    return false;
+                }
 
                 // A failure while completing is swallowed, so the method returns false instead of
                 // throwing.

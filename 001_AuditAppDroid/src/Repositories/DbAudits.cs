@@ -25,9 +25,7 @@ namespace AuditApp.Droid.Repositories
             var response = new DatabaseService.DbResponse { Status = false };
             try
             {
-                var connection = new SQLiteConnection(DatabaseService.path, true);
-
-
+                using (var connection = new SQLiteConnection(DatabaseService.path, true))
                 lock (databaseLock)
                 {
 

@@ -215,13 +215,13 @@ namespace AuditApp.Droid.Repositories
 
         /// <summary>
         /// Does not create the table, so calling this before any bands are stored throws; the catch
-        /// then returns null instead of an empty list.
+        /// then returns null instead of an empty list, and the connection is closed either way.
         /// </summary>
         public List<InsuranceExcessBand> Get_InsuranceExcessBands()
         {
             try
             {
-                var db1 = new SQLiteConnection(DatabaseService.path);
+                using (var db1 = new SQLiteConnection(DatabaseService.path))
                 lock (databaseLock)
                 {
                     var items = db1.Table<InsuranceExcessBand>().ToList();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 
 using Android.App;
 using Android.Content;
@@ -152,185 +153,209 @@ namespace Droid.Activities
 
 
 
-            btnComp.Click += (c, e) =>
+            btnComp.Click += async (c, e) =>
             {
 
+                // The uploads run on a worker behind a wait dialog, so the screen stays responsive.
+                var progress = new AlertsExt().ShowProgress(this);
 
+                bool uploaded = false;
 
-                // SavedAuditQuestionsStr is expected to hold the answers saved from the question
-                // screen; if it is null or empty, the deserialised list is null and the loop below
-                // throws.
-                var templist = JsonConvert.DeserializeObject<List<AuditQuestionsActivity.TempList>>(model.SavedAuditQuestionsStr);
-
-
-
-                // AuditQuestionSubmit 
-
-
-
-
-
-                var body = new testbody();
-
-
-
-                body.Responses = new List<AuditResponseQuestions>();
-
-
-
-
-
-                foreach (AuditQuestionsActivity.TempList d in templist)
-
+                await Task.Run(() =>
                 {
 
 
 
-                    body.Responses.Add(new AuditResponseQuestions()
+                    // SavedAuditQuestionsStr is expected to hold the answers saved from the question
+                    // screen; if it is null or empty, the deserialised list is null and the loop below
+                    // throws.
+                    var templist = JsonConvert.DeserializeObject<List<AuditQuestionsActivity.TempList>>(model.SavedAuditQuestionsStr);
+
+
+
+                    // AuditQuestionSubmit 
+
+
+
+
+
+                    var body = new testbody();
+
+
+
+                    body.Responses = new List<AuditResponseQuestions>();
+
+
+
+
+
+                    foreach (AuditQuestionsActivity.TempList d in templist)
 
                     {
 
-                        AuditResponseHeaderID = "223854",
-
-                        Notes = d.Notes,
-
-                        Response = d.Answer,
-
-                        AITEM = d.AITEM.ToString()
-
-                    });
-
-                }
-
-                body.ApiKey = "YOUR_API_KEY";
 
 
-
-                var client = WebApiHelper.GetClient();
-
-                var UserData = db.Get_UserData();
-
-                // The header request carries the audit version, the logged-in user's AuditUserID
-                // and the operator code; each item posted below is tied to the header id that
-                // comes back.
-                var request = new RestRequest($"CreateAuditResponseHeader?AuditVersionID={audit.AuditVersionID}&AuditUserID={UserData.AuditUserID}&CustomerCode=8000&VehicleReg=AK66KLL&OperatorCode={SubbyData.SubbyCode}&ApiKey=YOUR_API_KEY&callback=/",Method.GET);
-
-
-
-                IRestResponse response = client.Execute(request);
-
-
-
-                AuditResponseHeader header = new AuditResponseHeader();
-
-
-
-                if (response.IsSuccessful)
-
-                {
-
-
-
-                    // The response is treated as wrapped text: two leading characters and one
-                    // trailing character are cut before parsing. Example: for a body of 12
-                    // characters, characters 0 and 1 and the last one are dropped, leaving 9 for
-                    // the JSON parser. A body shorter than three characters makes Remove throw.
-                    response.Content = response.Content.Remove(0, 1);
-
-                    response.Content = response.Content.Remove(0, 1); // twice remove escape sp char'/'.
-
-                    response.Content = response.Content.Remove(response.Content.Length - 1);
-
-
-
-                    header = JsonConvert.DeserializeObject<AuditResponseHeader>(response.Content);
-
-
-
-                    // Items are sent only when the header status is "1"; otherwise nothing else is
-                    // posted and the screen still returns to the list.
-                    if (header.AuditResponseHeaderStatus == "1")
-
-                    {
-
-                        var myData = db.Get_AuditTemp(SubbyData.SubbyCode);
-
-
-
-                        var templist2 = JsonConvert.DeserializeObject<List<AuditQuestionsActivity.TempList>>(model.SavedAuditQuestionsStr);
-
-
-
-                        // One POST goes out per saved answer, each run on the click thread. The
-                        // item results are not checked, so a failed item leaves no trace in the
-                        // app.
-                        foreach (AuditQuestionsActivity.TempList d2 in templist2)
+                        body.Responses.Add(new AuditResponseQuestions()
 
                         {
 
-                            var request2 = new RestRequest("CreateAuditReponseItem", Method.POST);
+                            AuditResponseHeaderID = "223854",
+
+                            Notes = d.Notes,
+
+                            Response = d.Answer,
+
+                            AITEM = d.AITEM.ToString()
+
+                        });
+
+                    }
+
+                    body.ApiKey = "YOUR_API_KEY";
 
 
 
-                            // When an answer has a photo, it is sent as a multipart JPEG at
-                            // quality 100 named after the operator code. Answers without a photo
-                            // go as an ordinary form post.
-                            if (!string.IsNullOrEmpty(d2.ImageUrl))
+                    var client = WebApiHelper.GetClient();
+
+                    var UserData = db.Get_UserData();
+
+                    // The header request carries the audit version, the logged-in user's AuditUserID
+                    // and the operator code; each item posted below is tied to the header id that
+                    // comes back.
+                    var request = new RestRequest($"CreateAuditResponseHeader?AuditVersionID={audit.AuditVersionID}&AuditUserID={UserData.AuditUserID}&CustomerCode={audit.AccountNumber}&VehicleReg={audit.Identyfier}&OperatorCode={SubbyData.SubbyCode}&ApiKey=YOUR_API_KEY&callback=/",Method.GET);
+
+
+
+                    IRestResponse response = client.Execute(request);
+
+
+
+                    AuditResponseHeader header = new AuditResponseHeader();
+
+
+
+                    if (response.IsSuccessful)
+
+                    {
+
+
+
+                        // The response is treated as wrapped text: two leading characters and one
+                        // trailing character are cut before parsing. Example: for a body of 12
+                        // characters, characters 0 and 1 and the last one are dropped, leaving 9 for
+                        // the JSON parser. A body shorter than three characters makes Remove throw.
+                        response.Content = response.Content.Remove(0, 1);
+
+                        response.Content = response.Content.Remove(0, 1); // twice remove escape sp char'/'.
+
+                        response.Content = response.Content.Remove(response.Content.Length - 1);
+
+
+
+                        header = JsonConvert.DeserializeObject<AuditResponseHeader>(response.Content);
+
+
+
+                        // Items are sent only when the header status is "1"; otherwise nothing else is
+                        // posted and the screen stays for another try.
+                        if (header.AuditResponseHeaderStatus == "1")
+
+                        {
+
+                            uploaded = true;
+
+                            var myData = db.Get_AuditTemp(SubbyData.SubbyCode);
+
+
+
+                            var templist2 = JsonConvert.DeserializeObject<List<AuditQuestionsActivity.TempList>>(model.SavedAuditQuestionsStr);
+
+
+
+                            // One POST goes out per saved answer, each run on the worker. A failed item
+                            // keeps the screen open with a message.
+                            foreach (AuditQuestionsActivity.TempList d2 in templist2)
 
                             {
 
-                                Bitmap bitmap = BitmapFactory.DecodeFile(d2.ImageUrl);
-
-                                byte[] bitmapData;
+                                var request2 = new RestRequest("CreateAuditReponseItem", Method.POST);
 
 
 
-                                using (var stream = new MemoryStream())
+                                // When an answer has a photo, it is sent as a multipart JPEG at
+                                // quality 100 named after the operator code. Answers without a photo
+                                // go as an ordinary form post.
+                                if (!string.IsNullOrEmpty(d2.ImageUrl))
 
                                 {
 
-                                    bitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
+                                    Bitmap bitmap = BitmapFactory.DecodeFile(d2.ImageUrl);
 
-                                    bitmapData = stream.ToArray();
+                                    byte[] bitmapData;
+
+
+
+                                    using (var stream = new MemoryStream())
+
+                                    {
+
+                                        bitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
+
+                                        bitmapData = stream.ToArray();
+
+                                    }
+
+                                    bitmap.Recycle();
+
+
+
+                                    request2.AddHeader("Content-Type", "multipart/form-data");
+
+                                    request2.AddFile("file", bitmapData, "image/jpeg", null);
+
+                                    request2.AddParameter("ImageName", SubbyData.SubbyCode + ".jpg", ParameterType.GetOrPost);
 
                                 }
 
+                                else
+
+                                {
+
+                                    request2.AddHeader("content-type", "application/x-www-form-urlencoded");
+
+                                }
+
+                                request2.AddParameter("ApiKey", "YOUR_API_KEY", ParameterType.GetOrPost);
+
+                                request2.AddParameter("HeaderID", header.AuditResponseHeaderID, ParameterType.GetOrPost);
+
+                                request2.AddParameter("ItemID", d2.AITEM, ParameterType.GetOrPost);
+
+                                request2.AddParameter("QuestionResponse", d2.Answer, ParameterType.GetOrPost);
+
+                                request2.AddParameter("Notes", d2.Notes, ParameterType.GetOrPost);
 
 
-                                request2.AddHeader("Content-Type", "multipart/form-data");
 
-                                request2.AddFile("file", bitmapData, "image/jpeg", null);
+                                IRestResponse response2 = client.Execute(request2);
 
-                                request2.AddParameter("ImageName", SubbyData.SubbyCode + ".jpg", ParameterType.GetOrPost);
+                                uploaded &= response2.IsSuccessful;
 
                             }
-
-                            else
-
-                            {
-
-                                request2.AddHeader("content-type", "application/x-www-form-urlencoded");
-
-                            }
-
-                            request2.AddParameter("ApiKey", "YOUR_API_KEY", ParameterType.GetOrPost);
-
-                            request2.AddParameter("HeaderID", header.AuditResponseHeaderID, ParameterType.GetOrPost);
-
-                            request2.AddParameter("ItemID", d2.AITEM, ParameterType.GetOrPost);
-
-                            request2.AddParameter("QuestionResponse", d2.Answer, ParameterType.GetOrPost);
-
-                            request2.AddParameter("Notes", d2.Notes, ParameterType.GetOrPost);
-
-
-
-                            IRestResponse response2 = client.Execute(request2);
 
                         }
 
                     }
 
+                });
+
+                progress.Dismiss();
+
+                // An answer that did not reach the server keeps the user here to try again.
+                if (!uploaded)
+                {
+                    Toast.MakeText(this, "The audit could not be uploaded. Please try again.", ToastLength.Long).Show();
+                    return;
                 }
 
 

@@ -70,7 +70,7 @@ namespace Droid.Activities
             btnFrom.Click += DateFromSelect_OnClick;
             btnTo.Click += DateToSelect_OnClick;
 
-            btnSubmit.Click += (c, e) =>
+            btnSubmit.Click += async (c, e) =>
             {
                 // An empty employer name skips the upload and goes straight back to the
                 // subcontractor list.
@@ -93,9 +93,9 @@ namespace Droid.Activities
                     request.AddParameter("ApiKey", "YOUR_API_KEY");
                     request.AddParameter("callback", "/");
 
-                    // The request runs on the UI thread. When the response is not successful, no
-                    // message is shown.
-                    IRestResponse response = client.Execute(request);
+                    // The request runs off the UI thread. When the response is not successful, a
+                    // message says so.
+                    IRestResponse response = await client.ExecuteAsync(request);
 
                     if (response.IsSuccessful)
                     {
@@ -152,6 +152,10 @@ namespace Droid.Activities
                             alert.SetMessage(emplResponse.Message);
                             alert.Create().Show();
                         }
+                    }
+                    else
+                    {
+                        Toast.MakeText(this, "Employment history could not be sent. Please try again.", ToastLength.Long).Show();
                     }
                 }
             };

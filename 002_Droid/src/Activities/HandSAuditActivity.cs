@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 
 using Android.App;
 using Android.Content;
@@ -154,136 +155,161 @@ namespace Droid.Activities
 
 
 
-            btnComp.Click += (c, e) =>
+            btnComp.Click += async (c, e) =>
 
             {
 
-                // This list is never read after deserialising; the upload below parses
-                // SavedAuditQuestionsStr again into templist2.
-                var templist = JsonConvert.DeserializeObject<List<AuditQuestionsActivity.TempList>>(model.SavedAuditQuestionsStr);
+                // The uploads run on a worker behind a wait dialog, so the screen stays responsive.
+                var progress = new AlertsExt().ShowProgress(this);
 
+                bool uploaded = false;
 
-
-                // AuditQuestionSubmit 
-
-
-
-                var client = WebApiHelper.GetClient();
-
-                var UserData = db.Get_UserData();
-
-                var request = new RestRequest($"CreateAuditResponseHeader?AuditVersionID={audit.AuditVersionID}&AuditUserID={UserData.AuditUserID}&CustomerCode=8000&VehicleReg=AK66KLL&OperatorCode={SubbyData.SubbyCode}&ApiKey=YOUR_API_KEY&callback=/",Method.GET);
-
-
-
-                IRestResponse response = client.Execute(request);
-
-
-
-                AuditResponseHeader header = new AuditResponseHeader();
-
-
-
-                if (response.IsSuccessful)
-
+                await Task.Run(() =>
                 {
 
-
-
-                    // Two leading characters and one trailing character are removed before
-                    // parsing, so the response body must be at least three characters long.
-                    response.Content = response.Content.Remove(0, 1);
-
-                    response.Content = response.Content.Remove(0, 1); // twice remove escape sp char'/'.
-
-                    response.Content = response.Content.Remove(response.Content.Length - 1);
+                    // This list is never read after deserialising; the upload below parses
+                    // SavedAuditQuestionsStr again into templist2.
+                    var templist = JsonConvert.DeserializeObject<List<AuditQuestionsActivity.TempList>>(model.SavedAuditQuestionsStr);
 
 
 
-                    header = JsonConvert.DeserializeObject<AuditResponseHeader>(response.Content);
+                    // AuditQuestionSubmit 
 
 
 
-                    // Answers are posted only under a header whose status is "1"; the user returns
-                    // to the list either way.
-                    if (header.AuditResponseHeaderStatus == "1")
+                    var client = WebApiHelper.GetClient();
+
+                    var UserData = db.Get_UserData();
+
+                    var request = new RestRequest($"CreateAuditResponseHeader?AuditVersionID={audit.AuditVersionID}&AuditUserID={UserData.AuditUserID}&CustomerCode={audit.AccountNumber}&VehicleReg={audit.Identyfier}&OperatorCode={SubbyData.SubbyCode}&ApiKey=YOUR_API_KEY&callback=/",Method.GET);
+
+
+
+                    IRestResponse response = client.Execute(request);
+
+
+
+                    AuditResponseHeader header = new AuditResponseHeader();
+
+
+
+                    if (response.IsSuccessful)
 
                     {
 
-                        var myData = db.Get_AuditTemp(SubbyData.SubbyCode);
+
+
+                        // Two leading characters and one trailing character are removed before
+                        // parsing, so the response body must be at least three characters long.
+                        response.Content = response.Content.Remove(0, 1);
+
+                        response.Content = response.Content.Remove(0, 1); // twice remove escape sp char'/'.
+
+                        response.Content = response.Content.Remove(response.Content.Length - 1);
 
 
 
-                        var templist2 = JsonConvert.DeserializeObject<List<AuditQuestionsActivity.TempList>>(model.SavedAuditQuestionsStr);
+                        header = JsonConvert.DeserializeObject<AuditResponseHeader>(response.Content);
 
 
 
-                        foreach (AuditQuestionsActivity.TempList d2 in templist2)
+                        // Answers are posted only under a header whose status is "1"; the user returns
+                        // to the list only once every answer is posted.
+                        if (header.AuditResponseHeaderStatus == "1")
 
                         {
 
-                            var request2 = new RestRequest("CreateAuditReponseItem", Method.POST);
+                            uploaded = true;
+
+                            var myData = db.Get_AuditTemp(SubbyData.SubbyCode);
 
 
 
-                            // Photos are read from the stored file path and re-encoded as JPEG at
-                            // quality 100, so each upload is a full-size file.
-                            if (!string.IsNullOrEmpty(d2.ImageUrl))
+                            var templist2 = JsonConvert.DeserializeObject<List<AuditQuestionsActivity.TempList>>(model.SavedAuditQuestionsStr);
+
+
+
+                            foreach (AuditQuestionsActivity.TempList d2 in templist2)
 
                             {
 
-                                Bitmap bitmap = BitmapFactory.DecodeFile(d2.ImageUrl);
-
-                                byte[] bitmapData;
+                                var request2 = new RestRequest("CreateAuditReponseItem", Method.POST);
 
 
 
-                                using (var stream = new MemoryStream())
+                                // Photos are read from the stored file path and re-encoded as JPEG at
+                                // quality 100, so each upload is a full-size file.
+                                if (!string.IsNullOrEmpty(d2.ImageUrl))
 
                                 {
 
-                                    bitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
+                                    Bitmap bitmap = BitmapFactory.DecodeFile(d2.ImageUrl);
 
-                                    bitmapData = stream.ToArray();
+                                    byte[] bitmapData;
+
+
+
+                                    using (var stream = new MemoryStream())
+
+                                    {
+
+                                        bitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
+
+                                        bitmapData = stream.ToArray();
+
+                                    }
+
+                                    bitmap.Recycle();
+
+
+
+                                    request2.AddHeader("Content-Type", "multipart/form-data");
+
+                                    request2.AddFile("file", bitmapData, "image/jpeg", null);
+
+                                    request2.AddParameter("ImageName", SubbyData.SubbyCode + ".jpg", ParameterType.GetOrPost);
 
                                 }
 
+                                else
+
+                                {
+
+                                    request2.AddHeader("content-type", "application/x-www-form-urlencoded");
+
+                                }
+
+                                request2.AddParameter("ApiKey", "YOUR_API_KEY", ParameterType.GetOrPost);
+
+                                request2.AddParameter("HeaderID", header.AuditResponseHeaderID, ParameterType.GetOrPost);
+
+                                request2.AddParameter("ItemID", d2.AITEM, ParameterType.GetOrPost);
+
+                                request2.AddParameter("QuestionResponse", d2.Answer, ParameterType.GetOrPost);
+
+                                request2.AddParameter("Notes", d2.Notes, ParameterType.GetOrPost);
 
 
-                                request2.AddHeader("Content-Type", "multipart/form-data");
 
-                                request2.AddFile("file", bitmapData, "image/jpeg", null);
+                                IRestResponse response2 = client.Execute(request2);
 
-                                request2.AddParameter("ImageName", SubbyData.SubbyCode + ".jpg", ParameterType.GetOrPost);
+                                uploaded &= response2.IsSuccessful;
 
                             }
-
-                            else
-
-                            {
-
-                                request2.AddHeader("content-type", "application/x-www-form-urlencoded");
-
-                            }
-
-                            request2.AddParameter("ApiKey", "YOUR_API_KEY", ParameterType.GetOrPost);
-
-                            request2.AddParameter("HeaderID", header.AuditResponseHeaderID, ParameterType.GetOrPost);
-
-                            request2.AddParameter("ItemID", d2.AITEM, ParameterType.GetOrPost);
-
-                            request2.AddParameter("QuestionResponse", d2.Answer, ParameterType.GetOrPost);
-
-                            request2.AddParameter("Notes", d2.Notes, ParameterType.GetOrPost);
-
-
-
-                            IRestResponse response2 = client.Execute(request2);
 
                         }
 
                     }
 
+                });
+
+                progress.Dismiss();
+
+                // An answer that did not reach the server keeps the user here to try again.
+                if (!uploaded)
+                {
+                    Toast.MakeText(this, "The audit could not be uploaded. Please try again.", ToastLength.Long).Show();
+                    return;
                 }
 
 

@@ -107,8 +107,7 @@ namespace Droid.Activities
         private async void Login()
 
         {
-            // Any exception is swallowed, so a failed login call gives no message and the wait
-            // dialog stays open.
+            // An exception, such as a network failure, closes the wait dialog with a message.
             try
             {
                 var client = new WebApiHelper();
@@ -141,6 +140,12 @@ namespace Droid.Activities
             }
             catch (Exception)
             {
+
+                alert.Dismiss();
+
+                RunOnUiThread(() => { Toast.MakeText(this, "Unable to log in. Please check your connection and try again.", ToastLength.Long).Show(); });
+
+                RunOnUiThread(() => { CheckInternetConnection(); });
 
             }
         }

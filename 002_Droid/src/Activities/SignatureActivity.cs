@@ -79,7 +79,7 @@ namespace Droid.Activities
                     // flags are passed straight to SignaturePad.
                     using (var bitmap = await signatureView.GetImageStreamAsync(Xamarin.Controls.SignatureImageFormat.Png, Color.Black, Color.White, 1f, true, true))
 
-                    using (var dest = File.OpenWrite(file))
+                    using (var dest = File.Create(file))
 
                     {
 

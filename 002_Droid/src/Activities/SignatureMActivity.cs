@@ -52,7 +52,7 @@ namespace Droid.Activities
                 // date, so it is overwritten on a repeat the same day.
                 var file = System.IO.Path.Combine(path, userData.AuditUserName + "_" + DateTime.Now.Day + DateTime.Now.Month + DateTime.Now.Year + "_signatureM.png");
                 using (var bitmap = await signatureView.GetImageStreamAsync(Xamarin.Controls.SignatureImageFormat.Png, Color.Black, Color.White, 1f, true, true))
-                using (var dest = File.OpenWrite(file))
+                using (var dest = File.Create(file))
                 {
                     await bitmap.CopyToAsync(dest);
                 }

@@ -171,6 +171,8 @@ namespace Droid.Fragments
 
                                 if (!valid.Status)
                                 {
+                                    _dialog.Dismiss();
+
                                     Android.Support.V7.App.AlertDialog.Builder alert = new Android.Support.V7.App.AlertDialog.Builder(Activity);
 
                                     alert.SetPositiveButton("Close", (senderAlert, argsAlert) =>
@@ -223,6 +225,12 @@ namespace Droid.Fragments
                                 _dialog = al.ShowWarning("Bank details already in use.", Activity);
                             }
                         }                        
+                        else
+                        {
+                            _dialog.Dismiss();
+
+                            _dialog = al.ShowWarning("Bank details could not be checked. Please try again.", Activity);
+                        }
                     } 
                     else
                     {

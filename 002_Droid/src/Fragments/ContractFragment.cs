@@ -68,12 +68,14 @@ namespace Droid.Fragments
         }
        
         /// <summary>
-        /// This is async void, so an exception thrown in the awaited download is not caught here
-        /// and reaches the app's unhandled-exception path.
+        /// This is async void, so a failed download is caught here: the progress dialog closes
+        /// and a message says so.
         /// </summary>
         public async override void OnViewCreated(View view, Bundle savedInstanceState)
         {
             AlertsExt alert = new AlertsExt();
+            // Kept for the worker, which may finish after Back has detached this fragment.
+            var activity = Activity;
 
             // The progress dialog is stored in the field so the background task can dismiss it
             // later.
@@ -91,7 +93,7 @@ namespace Droid.Fragments
 
             // DownloadData blocks, so it runs on a worker thread. Views are only touched back on
             // the UI thread.
-            await Task.Run(() =>
+            var download = Task.Run(() =>
             {
                 Stream stream = null;
                 using (var webClient = new WebClient())
@@ -110,7 +112,7 @@ namespace Droid.Fragments
 
                 SfPdfViewer pdfviewcontrol = view.FindViewById<SfPdfViewer>(Resource.Id.pdfViewerControl);
 
-                Activity.RunOnUiThread(
+                activity.RunOnUiThread(
                 () => 
                 {
                     pdfviewcontrol.LoadDocument(stream);
@@ -118,12 +120,22 @@ namespace Droid.Fragments
 
                 // Dismissal is posted after the load, so posted actions run in order and the
                 // spinner stays up until LoadDocument has been called.
-                Activity.RunOnUiThread(
+                activity.RunOnUiThread(
                 () => 
                 {
                     this.alert.Dismiss();
                 });
             });
+
+            try
+            {
+                await download;
+            }
+            catch (Exception)
+            {
+                this.alert.Dismiss();
+                Toast.MakeText(activity, "The contract could not be loaded. Please check your connection and try again.", ToastLength.Long).Show();
+            }
         }
 
         public async void GetPDF()

@@ -136,10 +136,10 @@ namespace Droid.Fragments
             // then falls back to the spinner default.
             spDrivingLicenseCountryOfIssue.SetSelection(countries.ToList().IndexOf(model.DrivingLicenseCountryOfIssue));
 
-            // The match is made against BandName alone, but on save the spinner stores the "BandID
-            // - BandName" text. So a saved value gives -1 here and the first band is selected on
-            // return.
-            spInsuranceExcessBand.SetSelection(data.InsuranceExcessBands.Select(x => x.BandName).ToList().IndexOf(model.InsuranceExcessBand));
+            // The match is made against the same "BandID - BandName" text that the spinner stores
+            // on save, so the saved band is selected on return; an unsaved one gives -1 and the
+            // spinner default.
+            spInsuranceExcessBand.SetSelection(data.InsuranceExcessBands.Select(x => x.BandID + " - " + x.BandName).ToList().IndexOf(model.InsuranceExcessBand));
 
             cbIsBiker.CheckedChange += (sender, e) =>
             {

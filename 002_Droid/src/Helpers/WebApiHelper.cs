@@ -110,7 +110,8 @@ namespace Droid.Helpers
 
                     // AuditUserLogin
                     response = null;
-                    response = await client.GetAsync("AuditUserLogin?UserEmail=" + EncodeQueryValue(username) + "&UserPassword=" + EncodeQueryValue(password) + "&ApiKey=" + apiKey + "&callback=/");
+                    // The credentials go in the POST body, so they stay out of the URL and its logs.
+                    response = await client.PostAsync("AuditUserLogin?ApiKey=" + apiKey + "&callback=/", new FormUrlEncodedContent(new Dictionary<string, string> { { "UserEmail", username }, { "UserPassword", password } }));
 
                     result = response.Content.ReadAsStringAsync();
 
@@ -120,24 +121,25 @@ namespace Droid.Helpers
                     responseClient.isOK = response.IsSuccessStatusCode;
                     responseClient.StatusCode = response.StatusCode.ToString();
 
-                    responseClient.Content = responseClient.Content.Remove(0, 1);
-                    responseClient.Content = responseClient.Content.Remove(0, 1);
-
-                    responseClient.Content = responseClient.Content.Remove(responseClient.Content.Length - 1);
-                    userlogin = JsonConvert.DeserializeObject<UserLoginResponseData>(responseClient.Content);
-
                     if (responseClient.isOK)
                     {
+                        responseClient.Content = responseClient.Content.Remove(0, 1);
+                        responseClient.Content = responseClient.Content.Remove(0, 1);
+
+                        responseClient.Content = responseClient.Content.Remove(responseClient.Content.Length - 1);
+                        userlogin = JsonConvert.DeserializeObject<UserLoginResponseData>(responseClient.Content);
+
                         try
                         {
                             DatabaseService db = new DatabaseService();
-                            db.Add_LoginData(ccData, userlogin);
+                            // A login that is not stored, or whose data is not cached, is no login.
+                            responseClient.isOK = db.Add_LoginData(ccData, userlogin).Status;
                             UserLoginResponseData dd = db.Get_UserData();
-                            await GetAllDataForCaching(dd.AuditUserType, dd.AuditUserID);
+                            responseClient.isOK &= (await GetAllDataForCaching(dd.AuditUserType, dd.AuditUserID)).isOK;
                         }
                         catch (System.Exception)
                         {
-
+                            responseClient.isOK = false;
                         }                        
                     }                    
                 }     
@@ -179,10 +181,11 @@ namespace Droid.Helpers
 
                     try
                     {
-                        db.Add_CachData(data);
+                        responseClient.isOK = db.Add_CachData(data).Status;
                     }
                     catch (System.Exception)
                     {
+                        responseClient.isOK = false;
                     }                    
                 }                                    
             }
@@ -223,10 +226,11 @@ namespace Droid.Helpers
 
                     try
                     {
-                        db.Add_InsuranceExcessBands(data);
+                        responseClient.isOK = db.Add_InsuranceExcessBands(data).Status;
                     }
                     catch (System.Exception)
                     {
+                        responseClient.isOK = false;
                     }                    
                 }
             }

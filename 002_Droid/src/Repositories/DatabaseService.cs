@@ -48,6 +48,16 @@ namespace Droid.Repositories
                 SQLiteConnection db = new SQLiteConnection(path);
                 lock (databaseLock)
                 {
+                    // The logo is downloaded and stored as bytes while holding the lock, so other
+                    // database calls wait for the network fetch. It comes first, so a failed fetch
+                    // leaves the earlier login in place.
+                    var helper = new Droid.Helpers.ImageHelper();
+                    var bitmap = helper.GetImageBitmapFromUrl(code.logo);
+                    code.LogoBytes = helper.GetBytesFromBitmap(bitmap);
+                    // The bytes are already copied out of the bitmap, so its native memory can be
+                    // released at once.
+                    bitmap.Recycle();
+
                     // Dropping and recreating the tables removes any earlier login, so the fixed
                     // Id 1 insert below cannot clash with an existing key.
                     db.DropTable<CountryCodeResponseData>();
@@ -59,15 +69,6 @@ namespace Droid.Repositories
                     // insert.
                     code.CountryCodeResponseDataId = 1;
                     user.UserLoginResponseDataId = 1;
-
-                    // The logo is downloaded and stored as bytes while holding the lock, so other
-                    // database calls wait for the network fetch.
-                    var helper = new Droid.Helpers.ImageHelper();
-                    var bitmap = helper.GetImageBitmapFromUrl(code.logo);
-                    code.LogoBytes = helper.GetBytesFromBitmap(bitmap);
-                    // The bytes are already copied out of the bitmap, so its native memory can be
-                    // released at once.
-                    bitmap.Recycle();
 
                     db.Insert(code);
                     db.Insert(user);
@@ -132,10 +133,10 @@ namespace Droid.Repositories
             DbResponse result = new DbResponse { Status = false };
             try
             {
-                SQLiteConnection db = new SQLiteConnection(path);
+                using (SQLiteConnection db = new SQLiteConnection(path))
                 lock (databaseLock)
                 {
-                    // The inner catch returns Status false with no Message, unlike the outer one.
+                    // Both catches return Status false with the exception text in Message.
                     try
                     {
                         db.DropTable<CachData>();
@@ -152,8 +153,9 @@ namespace Droid.Repositories
                         result.Status = true;
                         return result;
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        result.Message = e.ToString();
                         return result;
                     }
                 }
@@ -167,13 +169,13 @@ namespace Droid.Repositories
 
         /// <summary>
         /// With no cached row, data is null and reading AmsData throws; the catch turns that into a
-        /// null result.
+        /// null result, and the connection is closed either way.
         /// </summary>
         public DataForCaching Get_CachData()
         {
             try
             {
-                SQLiteConnection db = new SQLiteConnection(path);
+                using (SQLiteConnection db = new SQLiteConnection(path))
                 lock (databaseLock)
                 {
                     var data = db.Table<CachData>().Where(x => x.Id == 1).FirstOrDefault();

@@ -48,6 +48,7 @@ namespace AndroidHost
             AppAssembly = app ?? throw new ArgumentNullException(nameof(app));
             context = new UiContext(this);
             HttpWatch.Start();
+            System.Net.Http.HttpClient.DefaultProxy = System.Net.WebRequest.DefaultWebProxy = new NetworkGate();
             current = this;
             Res = new Res(app);
             Resources = new Resources();
@@ -604,6 +605,17 @@ namespace AndroidHost
                 }
             }
         }
+    }
+
+    // The device's network state for HTTP: with the network off, every request goes to a closed port and fails
+    // as it would on a device with no connection.
+    internal sealed class NetworkGate : System.Net.IWebProxy
+    {
+        public System.Net.ICredentials Credentials { get; set; }
+
+        public Uri GetProxy(Uri destination) => new Uri("http://127.0.0.1:1/");
+
+        public bool IsBypassed(Uri host) => Device.Current?.NetworkConnected != false;
     }
 
     // Counts HTTP requests in flight (HttpClient, WebClient and HttpWebRequest all report here).
