@@ -72,6 +72,12 @@ namespace AuditApp.Tests
             AssertUploaded(paths);
 
             Assert.Contains("toast \"Audit already synced with the server\"", TestApp.Run(device, "row lvAudits 0"));
+
+            // Offline, the post fails and the attempt ends without leaving the overlay up.
+            new DbAudits().Add_Audit(new Audit { AuditID = "33", AuditName = "Health and Safety Audit", AuditGroups = new List<AuditGroup>() });
+            screen = TestApp.Run(device, "back", "menu nav_local_audits", "network off", "row lvAudits 1", "button Upload Now");
+            Assert.Contains("toast \"An error has occured\"", screen);
+            Assert.DoesNotContain("loading", screen);
         }
 
         [Fact]

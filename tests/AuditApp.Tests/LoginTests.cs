@@ -19,6 +19,7 @@ namespace AuditApp.Tests
 
             screen = TestApp.Run(device, "type editText1 8000", "type editText2 auditor@example.com", "type editText3 wrong", "click button1");
             Assert.Contains("toast \"Invalid username or password\"", screen);
+            Assert.DoesNotContain("Please wait...", screen);
             Assert.StartsWith("== LoginActivity", screen);
 
             // With no connection the call fails: the wait dialog closes with a message.
