@@ -67,13 +67,17 @@ namespace Android.Views
         // Views in a window (an activity's or a showing dialog's) belong to the UI thread, as on Android.
         internal void CheckThread()
         {
+            var device = Device.Current;
+            if (device == null || device.IsUiThread)
+            {
+                return;
+            }
             var root = this;
             while (root.ParentGroup != null)
             {
                 root = root.ParentGroup;
             }
-            var device = Device.Current;
-            if (device != null && !device.IsUiThread && (root.IsDecor || device.Dialogs.ToArray().Any(d => d.IsShowing && d.Content == root)))
+            if (root.IsDecor || device.Dialogs.ToArray().Any(d => d.IsShowing && d.Content == root))
             {
                 throw new ViewRootImpl.CalledFromWrongThreadException("Only the original thread that created a view hierarchy can touch its views.");
             }
