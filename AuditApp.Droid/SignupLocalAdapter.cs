@@ -49,8 +49,8 @@ namespace AuditApp.Droid
             TextView txtName = row.FindViewById<TextView>(Resource.Id.SignupNameTextView);
             txtName.Text = mItems[position].Name;
 
-            TextView txtCity = row.FindViewById<TextView>(Resource.Id.SignupDateTextView);
-            txtCity.Text = "Created At: " + mItems[position].CreatedAt;
+            TextView txtCreatedAt = row.FindViewById<TextView>(Resource.Id.SignupDateTextView);
+            txtCreatedAt.Text = "Created At: " + mItems[position].CreatedAt;
 
             ImageView btnSend = row.FindViewById<ImageView>(Resource.Id.btnSignup);
 

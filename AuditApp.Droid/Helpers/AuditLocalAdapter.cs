@@ -103,10 +103,10 @@ namespace AuditApp.Droid.Helpers
                         // Round-trips the stored audit through deserialize and serialize before
                         // any upload starts, so later saves write the same serialized form.
                         var auditId = mItems[position].Id;
-                        var auditStr = db.Get_Audit_By_Id(auditId);
-                        var audit = db.DeSerializeAudit(auditStr.AuditObj);
-                        auditStr.AuditObj = db.SerializeAudit(audit);
-                        db.Update_Audit(auditStr);
+                        var auditRow = db.Get_Audit_By_Id(auditId);
+                        var audit = db.DeSerializeAudit(auditRow.AuditObj);
+                        auditRow.AuditObj = db.SerializeAudit(audit);
+                        db.Update_Audit(auditRow);
 
 
                         //upload all images first.
@@ -119,7 +119,7 @@ namespace AuditApp.Droid.Helpers
                         // Below API 26 a loading overlay is shown for the whole upload, since the
                         // no-progress upload gives no feedback of its own; from 26 on, the
                         // progress upload is given the context instead.
-                        if ((int)Android.OS.Build.VERSION.SdkInt < 26)
+                        if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.O)
                         {
                             mContext.RunOnUiThread( () =>
                             {
@@ -141,15 +141,13 @@ namespace AuditApp.Droid.Helpers
                                     if (!question.ImageUrl.ToLower().Contains("http"))//not an uploaded image url
                                     {
                                         var uploadedUrl = "";
-                                        if ((int)Android.OS.Build.VERSION.SdkInt < 26)
+                                        if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.O)
                                         {
-                                            var tempUploaded = await FileUpload.UploadToBlobNoprogress(question.ImageUrl);
-                                            uploadedUrl = tempUploaded;
+                                            uploadedUrl = await FileUpload.UploadToBlobNoprogress(question.ImageUrl);
                                         }
                                         else
                                         {
-                                            var tempUploaded = await FileUpload.UploadToBlobProgress(question.ImageUrl, this.mContext);
-                                            uploadedUrl = tempUploaded;
+                                            uploadedUrl = await FileUpload.UploadToBlobProgress(question.ImageUrl, this.mContext);
                                         }
 
                                         //upload was successful
@@ -187,8 +185,8 @@ namespace AuditApp.Droid.Helpers
                                         // Saved after each image so a crash midway keeps the URLs
                                         // already obtained and those images are not uploaded
                                         // again.
-                                        auditStr.AuditObj = db.SerializeAudit(audit);
-                                        db.Update_Audit(auditStr);
+                                        auditRow.AuditObj = db.SerializeAudit(audit);
+                                        db.Update_Audit(auditRow);
                                     }
 
                                 }
@@ -202,15 +200,13 @@ namespace AuditApp.Droid.Helpers
                             if (!audit.SignatureUrl.ToLower().Contains("http"))//not an uploaded image url
                             {
                                 var uploadedUrl = "";
-                                if ((int)Android.OS.Build.VERSION.SdkInt < 26)
+                                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.O)
                                 {
-                                    var tempUploaded = await FileUpload.UploadToBlobNoprogress(audit.SignatureUrl);
-                                    uploadedUrl = tempUploaded;
+                                    uploadedUrl = await FileUpload.UploadToBlobNoprogress(audit.SignatureUrl);
                                 }
                                 else
                                 {
-                                    var tempUploaded = await FileUpload.UploadToBlobProgress(audit.SignatureUrl, this.mContext);
-                                    uploadedUrl = tempUploaded;
+                                    uploadedUrl = await FileUpload.UploadToBlobProgress(audit.SignatureUrl, this.mContext);
                                 }
                                 
                                 //upload was successful
@@ -236,12 +232,12 @@ namespace AuditApp.Droid.Helpers
                                     }
                                 }
                                 imgCount++;
-                                auditStr.AuditObj = db.SerializeAudit(audit);
-                                db.Update_Audit(auditStr);
+                                auditRow.AuditObj = db.SerializeAudit(audit);
+                                db.Update_Audit(auditRow);
                             }
                         }
 
-                        if ((int)Android.OS.Build.VERSION.SdkInt < 26)
+                        if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.O)
                         {
                             mContext.RunOnUiThread(() =>
                             {

@@ -33,9 +33,7 @@ namespace AuditApp.Droid.Helpers
 
             // Android months are zero-based while DateTime months run 1 to 12, so March is passed
             // as 2.
-            DatePickerDialog dialog = new DatePickerDialog (Activity, this, currently.Year, currently.Month-1, currently.Day);
-
-            return dialog;
+            return new DatePickerDialog (Activity, this, currently.Year, currently.Month-1, currently.Day);
         }
 
 

@@ -8,8 +8,7 @@ namespace AuditApp.Droid.Helpers
         {
             // UK time, by the IANA zone id that Android knows.
             TimeZoneInfo TimeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById("Europe/London");
-            DateTime GMTTime = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, TimeZoneInfo);
-            return GMTTime;
+            return TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, TimeZoneInfo);
         }
     }
 }

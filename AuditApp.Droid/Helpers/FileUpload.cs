@@ -31,8 +31,8 @@ namespace AuditApp.Droid.Helpers
 
         public static async Task<string> UploadToBlobNoprogress(string filePath)
         {
-            var storageAccountString = Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
-            var blobClient = storageAccountString.CreateCloudBlobClient();
+            var storageAccount = Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
+            var blobClient = storageAccount.CreateCloudBlobClient();
 
             var sharedPolicy = new SharedAccessAccountPolicy()
             {
@@ -64,8 +64,8 @@ namespace AuditApp.Droid.Helpers
 
         public static async Task<string> UploadToBlob(string filePath, Activity context)
         {
-            var storageAccountString = Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
-            var blobClient = storageAccountString.CreateCloudBlobClient();
+            var storageAccount = Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
+            var blobClient = storageAccount.CreateCloudBlobClient();
 
             var sharedPolicy = new SharedAccessAccountPolicy()
             {
@@ -175,8 +175,8 @@ namespace AuditApp.Droid.Helpers
                 alert.SetCancelable(false);
                 _dialog = alert.Show();
 
-                var storageAccountString = Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
-                var blobClient = storageAccountString.CreateCloudBlobClient();
+                var storageAccount = Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
+                var blobClient = storageAccount.CreateCloudBlobClient();
 
                 var sharedPolicy = new SharedAccessAccountPolicy()
                 {
@@ -226,7 +226,6 @@ namespace AuditApp.Droid.Helpers
                         // read block from file
                         fs.Read(blockData, 0, (int)bytesToRead);
 
-                        var txt = fs.Name;
                     } // close stream
 
 
@@ -237,8 +236,7 @@ namespace AuditApp.Droid.Helpers
                     var newBlockID = Convert.ToBase64String(Encoding.UTF8.GetBytes(index.ToString("d6")));
                     blockIds.Add(newBlockID);
 
-                    var t1 = blob.PutBlockAsync(newBlockID, new MemoryStream(blockData), null);
-                    await t1.ContinueWith((t) =>
+                    await blob.PutBlockAsync(newBlockID, new MemoryStream(blockData), null).ContinueWith((t) =>
                     {
                         // A failed block ends the upload here.
                         t.GetAwaiter().GetResult();
@@ -271,8 +269,7 @@ namespace AuditApp.Droid.Helpers
 
                 // Uploaded blocks become part of the blob only when the list is committed, in the
                 // order of blockIds.
-                var t2 = blob.PutBlockListAsync(blockIds);
-                await t2.ContinueWith((t) =>
+                await blob.PutBlockListAsync(blockIds).ContinueWith((t) =>
                 {
                     // File has been uploaded, unless the commit failed
                     t.GetAwaiter().GetResult();

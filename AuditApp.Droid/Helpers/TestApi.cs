@@ -89,25 +89,25 @@ namespace AuditApp.Droid.Helpers
 
                     var response = await http.GetAsync(query);
 
-                    string str = await response.Content.ReadAsStringAsync();
+                    string body = await response.Content.ReadAsStringAsync();
 
-                    var o = new TestApi.AuditResponseHeader();
+                    var responseHeader = new TestApi.AuditResponseHeader();
 
                     if (response.IsSuccessStatusCode)
                     {
                         // Drops two leading characters and one trailing character around the JSON,
                         // e.g. "/({...})" becomes "{...}"; a body shorter than three characters
                         // throws here.
-                        str = str.Remove(0, 1);
-                        str = str.Remove(0, 1);
-                        str = str.Remove(str.Length - 1);
+                        body = body.Remove(0, 1);
+                        body = body.Remove(0, 1);
+                        body = body.Remove(body.Length - 1);
 
-                        o = JsonConvert.DeserializeObject<TestApi.AuditResponseHeader>(str);
+                        responseHeader = JsonConvert.DeserializeObject<TestApi.AuditResponseHeader>(body);
                         // A status other than "1" skips every question upload while the complete
                         // step still runs.
-                        if (o.AuditResponseHeaderStatus == "1")
+                        if (responseHeader.AuditResponseHeaderStatus == "1")
                         {
-                            AuditHeaderID = o.AuditResponseHeaderID;
+                            AuditHeaderID = responseHeader.AuditResponseHeaderID;
 
 
                             foreach (var group in model.AuditGroups)
@@ -159,7 +159,7 @@ namespace AuditApp.Droid.Helpers
                                     }
 
                                     request.AddParameter("ApiKey", apiKey, ParameterType.GetOrPost);
-                                    request.AddParameter("HeaderID", o.AuditResponseHeaderID, ParameterType.GetOrPost);
+                                    request.AddParameter("HeaderID", responseHeader.AuditResponseHeaderID, ParameterType.GetOrPost);
                                     request.AddParameter("ItemID", question.AITEM, ParameterType.GetOrPost);
                                     request.AddParameter("QuestionResponse", answer, ParameterType.GetOrPost);
                                     request.AddParameter("Notes", question.Notes, ParameterType.GetOrPost);

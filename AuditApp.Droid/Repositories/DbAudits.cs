@@ -202,8 +202,7 @@ namespace AuditApp.Droid.Repositories
         {
             try
             {
-                string output = JsonConvert.SerializeObject(model);
-                return output;
+                return JsonConvert.SerializeObject(model);
             }
             catch (Exception ex)
             {
@@ -219,8 +218,7 @@ namespace AuditApp.Droid.Repositories
 
             try
             {
-                Audit desrializedList = JsonConvert.DeserializeObject<Audit>(str);
-                return desrializedList;
+                return JsonConvert.DeserializeObject<Audit>(str);
             }
             catch (Exception ex)
             {
@@ -234,7 +232,7 @@ namespace AuditApp.Droid.Repositories
         {
             try
             {
-                string output = JsonConvert.SerializeObject(model);
+                JsonConvert.SerializeObject(model);
                 return true;
             }
             catch (Exception ex)
@@ -251,8 +249,7 @@ namespace AuditApp.Droid.Repositories
 
             try
             {
-                List<Audit> desrializedList = JsonConvert.DeserializeObject<List<Audit>>(str);
-                return desrializedList;
+                return JsonConvert.DeserializeObject<List<Audit>>(str);
             }
             catch (Exception ex)
             {

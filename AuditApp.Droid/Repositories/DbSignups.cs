@@ -28,20 +28,20 @@ namespace AuditApp.Droid.Repositories
         /// </summary>
         public DatabaseService.DbResponse Add_Signup(UploadSubContractorModel model)
         {
-            var c = new DatabaseService.DbResponse
+            var response = new DatabaseService.DbResponse
             {
                 Status = false
             };
             try
             {
-                var db1 = new SQLiteConnection(DatabaseService.path);
+                var connection = new SQLiteConnection(DatabaseService.path);
                 lock (databaseLock)
                 {
                     // Creates the table on first use, so a fresh install can add a sign-up before
                     // any other setup has run.
-                    if (!DatabaseService.IsTableExists(db1, "SignupHelper"))
+                    if (!DatabaseService.IsTableExists(connection, "SignupHelper"))
                     {
-                        db1.CreateTable<DbModels.SignupHelper>();
+                        connection.CreateTable<DbModels.SignupHelper>();
                     }
 
                     var entry = new DbModels.SignupHelper
@@ -53,19 +53,19 @@ namespace AuditApp.Droid.Repositories
                     };
                     // Insert fills entry.Id with the generated key, which is why Id is read after
                     // this call and not before.
-                    db1.Insert(entry);
+                    connection.Insert(entry);
                     // Close is skipped when an exception is thrown above, so a failed call leaves
                     // this connection open.
-                    db1.Close();
-                    c.Status = true;
-                    c.Id = entry.Id;
-                    return c;
+                    connection.Close();
+                    response.Status = true;
+                    response.Id = entry.Id;
+                    return response;
                 }
             }
             catch (Exception ex)
             {
-                c.Message = ex.ToString();
-                return c;
+                response.Message = ex.ToString();
+                return response;
             }
         }
 
@@ -75,22 +75,22 @@ namespace AuditApp.Droid.Repositories
         /// </summary>
         public DbModels.SignupHelper Get_Signup_By_Id(int id)
         {
-            var c = new DatabaseService.DbResponse
+            var response = new DatabaseService.DbResponse
             {
                 Status = false
             };
             try
             {
-                var db1 = new SQLiteConnection(DatabaseService.path);
+                var connection = new SQLiteConnection(DatabaseService.path);
                 lock (databaseLock)
                 {
-                    if (!DatabaseService.IsTableExists(db1, "SignupHelper"))
+                    if (!DatabaseService.IsTableExists(connection, "SignupHelper"))
                     {
-                        db1.CreateTable<DbModels.SignupHelper>();
+                        connection.CreateTable<DbModels.SignupHelper>();
                     }
 
-                    var item = db1.Table<DbModels.SignupHelper>().Where(x => x.Id == id).FirstOrDefault();
-                    db1.Close();
+                    var item = connection.Table<DbModels.SignupHelper>().Where(x => x.Id == id).FirstOrDefault();
+                    connection.Close();
                     return item;
                 }
             }
@@ -105,22 +105,22 @@ namespace AuditApp.Droid.Repositories
         /// </summary>
         public List<DbModels.SignupHelper> Get_SignupList()
         {
-            var c = new DatabaseService.DbResponse
+            var response = new DatabaseService.DbResponse
             {
                 Status = false
             };
             try
             {
-                var db1 = new SQLiteConnection(DatabaseService.path);
+                var connection = new SQLiteConnection(DatabaseService.path);
                 lock (databaseLock)
                 {
-                    if (!DatabaseService.IsTableExists(db1, "SignupHelper"))
+                    if (!DatabaseService.IsTableExists(connection, "SignupHelper"))
                     {
-                        db1.CreateTable<DbModels.SignupHelper>();
+                        connection.CreateTable<DbModels.SignupHelper>();
                     }
 
-                    var items = db1.Table<DbModels.SignupHelper>().ToList();
-                    db1.Close();
+                    var items = connection.Table<DbModels.SignupHelper>().ToList();
+                    connection.Close();
                     return items;
                 }
             }
@@ -137,18 +137,18 @@ namespace AuditApp.Droid.Repositories
         /// </summary>
         public DatabaseService.DbResponse Update_Signup(DbModels.SignupHelper model)
         {
-            var c = new DatabaseService.DbResponse
+            var response = new DatabaseService.DbResponse
             {
                 Status = false
             };
             try
             {
-                var db1 = new SQLiteConnection(DatabaseService.path);
+                var connection = new SQLiteConnection(DatabaseService.path);
                 lock (databaseLock)
                 {
                     // If no row matches model.Id, item is null and the next line throws; the catch
                     // turns that into Status false with the exception text.
-                    var item = db1.Table<DbModels.SignupHelper>().Where(x => x.Id == model.Id).FirstOrDefault();
+                    var item = connection.Table<DbModels.SignupHelper>().Where(x => x.Id == model.Id).FirstOrDefault();
                     item.SignupObj = model.SignupObj;
                     item.SignupObjByte = model.SignupObjByte;
                     item.IsSynced = model.IsSynced;
@@ -163,16 +163,16 @@ namespace AuditApp.Droid.Repositories
                     item.IsDocuments = model.IsDocuments;
                     item.IsSignature = model.IsSignature;
                     item.OperatorCode = model.OperatorCode;
-                    db1.Update(item);
-                    db1.Close();
-                    c.Status = true;
-                    return c;
+                    connection.Update(item);
+                    connection.Close();
+                    response.Status = true;
+                    return response;
                 }
             }
             catch (Exception ex)
             {
-                c.Message = ex.ToString();
-                return c;
+                response.Message = ex.ToString();
+                return response;
             }
         }
 
@@ -183,33 +183,33 @@ namespace AuditApp.Droid.Repositories
         /// </summary>
         public DatabaseService.DbResponse Add_InsuranceExcessBands(List<InsuranceExcessBand> model)
         {
-            var c = new DatabaseService.DbResponse
+            var response = new DatabaseService.DbResponse
             {
                 Status = false
             };
             try
             {
-                var db1 = new SQLiteConnection(DatabaseService.path);
+                var connection = new SQLiteConnection(DatabaseService.path);
                 lock (databaseLock)
                 {
                     // Each insert runs on its own with no transaction, so a failure partway
                     // through leaves the table with only the rows inserted so far.
-                    db1.DropTable<InsuranceExcessBand>();
-                    db1.CreateTable<InsuranceExcessBand>();
+                    connection.DropTable<InsuranceExcessBand>();
+                    connection.CreateTable<InsuranceExcessBand>();
                     foreach (var item in model)
                     {
-                        db1.Insert(item);
+                        connection.Insert(item);
                     }
 
-                    db1.Close();
-                    c.Status = true;
-                    return c;
+                    connection.Close();
+                    response.Status = true;
+                    return response;
                 }
             }
             catch (Exception ex)
             {
-                c.Message = ex.ToString();
-                return c;
+                response.Message = ex.ToString();
+                return response;
             }
         }
 
@@ -221,11 +221,11 @@ namespace AuditApp.Droid.Repositories
         {
             try
             {
-                using (var db1 = new SQLiteConnection(DatabaseService.path))
+                using (var connection = new SQLiteConnection(DatabaseService.path))
                 lock (databaseLock)
                 {
-                    var items = db1.Table<InsuranceExcessBand>().ToList();
-                    db1.Close();
+                    var items = connection.Table<InsuranceExcessBand>().ToList();
+                    connection.Close();
                     return items;
                 }
             }
@@ -242,8 +242,7 @@ namespace AuditApp.Droid.Repositories
         {
             try
             {
-                var str = JsonConvert.SerializeObject(model);
-                return str;
+                return JsonConvert.SerializeObject(model);
             }
             catch (Exception)
             {
@@ -255,8 +254,7 @@ namespace AuditApp.Droid.Repositories
         {
             try
             {
-                var newMode = JsonConvert.DeserializeObject<UploadSubContractorModel>(str);
-                return newMode;
+                return JsonConvert.DeserializeObject<UploadSubContractorModel>(str);
             }
             catch (Exception)
             {
@@ -272,7 +270,7 @@ namespace AuditApp.Droid.Repositories
         {
             try
             {
-                var str = JsonConvert.SerializeObject(model);
+                JsonConvert.SerializeObject(model);
                 return true;
             }
             catch (Exception)
@@ -285,8 +283,7 @@ namespace AuditApp.Droid.Repositories
         {
             try
             {
-                var newMode = JsonConvert.DeserializeObject<List<UploadSubContractorModel>>(str);
-                return newMode;
+                return JsonConvert.DeserializeObject<List<UploadSubContractorModel>>(str);
             }
             catch (Exception)
             {
