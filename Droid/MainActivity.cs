@@ -160,8 +160,7 @@ namespace Droid
                         }
                         else
                         {
-                            var ext = new AlertsExt();
-                            _dialog = ext.ShowNoInternetError("Internet connection is required to continue. Please make sure your connection is active and try again.", this);
+                            _dialog = new AlertsExt().ShowNoInternetError("Internet connection is required to continue. Please make sure your connection is active and try again.", this);
                         }
                         break;
 

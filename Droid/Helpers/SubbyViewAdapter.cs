@@ -45,10 +45,10 @@ namespace Droid.Helpers
         {
             View row = convertView ?? LayoutInflater.From(mContext).Inflate(Resource.Layout.SubbyRow, null, false);
             SubContractors item = mItems[position];
-            int images = item.Documents == null ? 0 : JsonConvert.DeserializeObject<List<SubContractorImages>>(item.Documents).Count;
+            int imageCount = item.Documents == null ? 0 : JsonConvert.DeserializeObject<List<SubContractorImages>>(item.Documents).Count;
 
             row.FindViewById<TextView>(Resource.Id.txtSubbyName).Text = item.OperatorName + " (" + item.SubbyCode + ")";
-            row.FindViewById<TextView>(Resource.Id.txtSubbyStatus).Text = "DVLA: " + Done(item.isDVLACpl) + ", H&S: " + Done(item.isHandS) + ", Employment: " + Done(item.isEmploymentHistoryCpl) + ", Images: " + images;
+            row.FindViewById<TextView>(Resource.Id.txtSubbyStatus).Text = "DVLA: " + Done(item.isDVLACpl) + ", H&S: " + Done(item.isHandS) + ", Employment: " + Done(item.isEmploymentHistoryCpl) + ", Images: " + imageCount;
 
             row.SetOnClickListener(new AuditLocalAdapter.LocalOnclickListener
             {

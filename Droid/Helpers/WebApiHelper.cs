@@ -21,8 +21,7 @@ namespace Droid.Helpers
 
         public static RestClient GetClient()
         {
-            RestClient c  = new RestClient(url);
-            return c;
+            return new RestClient(url);
         }
 
         private static string EncodeQueryValue(object value)
@@ -134,8 +133,8 @@ namespace Droid.Helpers
                             DatabaseService db = new DatabaseService();
                             // A login that is not stored, or whose data is not cached, is no login.
                             responseClient.isOK = db.Add_LoginData(ccData, userlogin).Status;
-                            UserLoginResponseData dd = db.Get_UserData();
-                            responseClient.isOK &= (await GetAllDataForCaching(dd.AuditUserType, dd.AuditUserID)).isOK;
+                            UserLoginResponseData userData = db.Get_UserData();
+                            responseClient.isOK &= (await GetAllDataForCaching(userData.AuditUserType, userData.AuditUserID)).isOK;
                         }
                         catch (System.Exception)
                         {
@@ -266,9 +265,7 @@ namespace Droid.Helpers
                 
                 #endregion
 
-                var d = data.InsuranceExcessBand;
-
-                var Band = d.Split(" - ");
+                var bandParts = data.InsuranceExcessBand.Split(" - ");
                 
                 var API = "UploadSubContractor?UserID=" + EncodeQueryValue(data.UserID) + "&OperatorName=" + EncodeQueryValue(data.OperatorName) + "&Street=" + EncodeQueryValue(data.Street) + "&Town=" + EncodeQueryValue(data.Town) + "&County=" +  
                           EncodeQueryValue(data.County) + "&PostCode=" + EncodeQueryValue(data.PostCode) + "&VatNumber=" + EncodeQueryValue(data.VatNumber) + "&PaymentType=" + EncodeQueryValue(data.PaymentType) + "&PreferredCommunication=" + 
@@ -278,7 +275,7 @@ namespace Droid.Helpers
                           EncodeQueryValue(data.VatReturnsDueDate) + "&VisaExpiryDate=" + EncodeQueryValue(data.VisaExpiryDate) + "&CountryOfOrigin=" + EncodeQueryValue(data.CountryOfOrigin) + "&IsdnNo=" + EncodeQueryValue(data.IsdnNo) + 
                           "&IbanNo=" + EncodeQueryValue(data.IbanNo) + "&SwiftNo=" + EncodeQueryValue(data.SwiftNo) + "&CompanyRegNo=" + EncodeQueryValue(data.CompanyRegNo) + "&Email=" + EncodeQueryValue(data.Email) + "&SuppliesAdditional=" + 
                           EncodeQueryValue(data.SuppliesAdditional) + "&SuppliedBy=" + EncodeQueryValue(data.SuppliedBy) + "&DOB=" + EncodeQueryValue(data.DOB) +  "&IsBiker=" + EncodeQueryValue(data.IsBiker) + "&CBTExpDate=" + EncodeQueryValue(data.CBTExpDate) +
-                          "&CBTNumber=" + EncodeQueryValue(data.CBTNumber) + "&InsuranceExcessBand=" + EncodeQueryValue(Band[0]) + "&NextOfKinName=" + EncodeQueryValue(data.NextOfKinName) + "&NextOfKinAddress=" + EncodeQueryValue(data.NextOfKinAddress) +
+                          "&CBTNumber=" + EncodeQueryValue(data.CBTNumber) + "&InsuranceExcessBand=" + EncodeQueryValue(bandParts[0]) + "&NextOfKinName=" + EncodeQueryValue(data.NextOfKinName) + "&NextOfKinAddress=" + EncodeQueryValue(data.NextOfKinAddress) +
                           "&NextOfKinContactNumber=" + EncodeQueryValue(data.NextOfKinContactNumber) + "&UniqueTaxPayerRef=" + EncodeQueryValue(data.UniqueTaxPayerRef) + "&DisclosureBarring=" + EncodeQueryValue(data.DisclosureBarring) +
                           "&DisclosureBarringDetails=" + EncodeQueryValue(data.DisclosureBarringDetails) + "&CriminalOffences=" + EncodeQueryValue(data.CriminalOffences) + "&CriminalOffencesDetails=" + EncodeQueryValue(data.CriminalOffencesDetails) +
                           "&CriminalConvictions=" + EncodeQueryValue(data.CriminalConvictions) + "&CriminalConvictionsDetails=" + EncodeQueryValue(data.CriminalConvictionsDetails) + "&ContractVersion=" + EncodeQueryValue(data.ContractVersion) +

@@ -142,13 +142,13 @@ namespace Droid.Repositories
                         db.DropTable<CachData>();
                         db.CreateTable<CachData>();
 
-                        var subby = new CachData()
+                        var cachRow = new CachData()
                         {
                             AmsData = Serialize(data),
                             Created = DateTime.Now,
                             Id = 1
                         };
-                        db.Insert(subby);
+                        db.Insert(cachRow);
                         db.Close();
                         result.Status = true;
                         return result;
@@ -178,8 +178,8 @@ namespace Droid.Repositories
                 using (SQLiteConnection db = new SQLiteConnection(path))
                 lock (databaseLock)
                 {
-                    var data = db.Table<CachData>().Where(x => x.Id == 1).FirstOrDefault();
-                    var cachData = Deserialize(data.AmsData);
+                    var cachRow = db.Table<CachData>().Where(x => x.Id == 1).FirstOrDefault();
+                    var cachData = Deserialize(cachRow.AmsData);
                     db.Close();
                     return cachData;
                 }
@@ -255,8 +255,8 @@ namespace Droid.Repositories
                 SQLiteConnection db = new SQLiteConnection(path);
                 lock (databaseLock)
                 {
-                    var user = db.Table<UploadSubContractorModel>().Where(x => x.UploadSubContractorModelId == 1).FirstOrDefault();
-                    if (user != null)
+                    var signup = db.Table<UploadSubContractorModel>().Where(x => x.UploadSubContractorModelId == 1).FirstOrDefault();
+                    if (signup != null)
                     {
                         result.Status = true;
                     }
@@ -300,9 +300,9 @@ namespace Droid.Repositories
                 SQLiteConnection db = new SQLiteConnection(path);
                 lock (databaseLock)
                 {
-                    var moded = db.Table<UploadSubContractorModel>().Where(x => x.UploadSubContractorModelId == 1).FirstOrDefault();
-                    moded = model;
-                    db.Update(moded);
+                    var signup = db.Table<UploadSubContractorModel>().Where(x => x.UploadSubContractorModelId == 1).FirstOrDefault();
+                    signup = model;
+                    db.Update(signup);
                     db.Close();
                     result.Status = true;
                     return result;
@@ -488,7 +488,7 @@ namespace Droid.Repositories
                     foreach (var i in sub)
                     {
                         var subimg = db.Table<SubContractorImages>().Where(x => x.SubbyCode == i.SubbyCode).ToList();
-                        var count = db.Table<SubContractorImages>().ToList();
+                        var allImages = db.Table<SubContractorImages>().ToList();
                         if (subimg.Count() > 0)
                         {
                             i.Documents = JsonConvert.SerializeObject(subimg);
@@ -516,8 +516,8 @@ namespace Droid.Repositories
                 SQLiteConnection db = new SQLiteConnection(path);
                 lock (databaseLock)
                 {
-                    int idd = Convert.ToInt32(id);
-                    var sub = db.Table<SubContractors>().Where(x => x.SubContractorsId == idd).FirstOrDefault();
+                    int subContractorId = Convert.ToInt32(id);
+                    var sub = db.Table<SubContractors>().Where(x => x.SubContractorsId == subContractorId).FirstOrDefault();
                     db.Close();
                     return sub;
                 }
@@ -630,9 +630,9 @@ namespace Droid.Repositories
                         db.CreateTable<AuditTemp>();
                     }
 
-                    var sub = db.Table<AuditTemp>().Where(x => x.OperatorNumber == operatorNumber).FirstOrDefault();
+                    var auditTemp = db.Table<AuditTemp>().Where(x => x.OperatorNumber == operatorNumber).FirstOrDefault();
                     db.Close();
-                    return sub;
+                    return auditTemp;
                 }
             }
             catch (Exception)
@@ -653,14 +653,14 @@ namespace Droid.Repositories
                 SQLiteConnection db = new SQLiteConnection(path);
                 lock (databaseLock)
                 {
-                    var subby = db.Table<AuditTemp>().Where(x => x.AuditTempId == model.AuditTempId).FirstOrDefault();
-                    subby.SavedAuditStr = model.SavedAuditStr;
-                    subby.SavedAuditQuestionsStr = model.SavedAuditQuestionsStr;
-                    subby.isCompleted = model.isCompleted;
-                    subby.isDVLA = model.isDVLA;
-                    subby.isHandS = model.isHandS;
+                    var auditTemp = db.Table<AuditTemp>().Where(x => x.AuditTempId == model.AuditTempId).FirstOrDefault();
+                    auditTemp.SavedAuditStr = model.SavedAuditStr;
+                    auditTemp.SavedAuditQuestionsStr = model.SavedAuditQuestionsStr;
+                    auditTemp.isCompleted = model.isCompleted;
+                    auditTemp.isDVLA = model.isDVLA;
+                    auditTemp.isHandS = model.isHandS;
 
-                    db.Update(subby);
+                    db.Update(auditTemp);
                     db.Close();
                     result.Status = true;
                     return result;
@@ -731,9 +731,7 @@ namespace Droid.Repositories
 
         public static byte[] Serialize(DataForCaching objectToSerialize)
         {
-            byte[] bytes;
-            bytes = System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(objectToSerialize));
-            return bytes;
+            return System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(objectToSerialize));
         }
 
         /// <summary>
@@ -741,9 +739,7 @@ namespace Droid.Repositories
         /// </summary>
         public static DataForCaching Deserialize(byte[] arrayData)
         {
-            DataForCaching instance;
-            instance = JsonConvert.DeserializeObject<DataForCaching>(System.Text.Encoding.UTF8.GetString(arrayData));
-            return instance;
+            return JsonConvert.DeserializeObject<DataForCaching>(System.Text.Encoding.UTF8.GetString(arrayData));
         }
 
         /// <summary>
