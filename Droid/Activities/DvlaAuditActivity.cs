@@ -127,7 +127,7 @@ namespace Droid.Activities
 
 
 
-            TextView tvCompleted = FindViewById<TextView>(Resource.Id.textView11);
+            TextView tvAuditName = FindViewById<TextView>(Resource.Id.textView11);
 
             Button btnSave = FindViewById<Button>(Resource.Id.button3);
 
@@ -189,7 +189,7 @@ namespace Droid.Activities
 
 
 
-                    foreach (AuditQuestionsActivity.TempList d in templist)
+                    foreach (AuditQuestionsActivity.TempList answer in templist)
 
                     {
 
@@ -201,11 +201,11 @@ namespace Droid.Activities
 
                             AuditResponseHeaderID = "223854",
 
-                            Notes = d.Notes,
+                            Notes = answer.Notes,
 
-                            Response = d.Answer,
+                            Response = answer.Answer,
 
-                            AITEM = d.AITEM.ToString()
+                            AITEM = answer.AITEM.ToString()
 
                         });
 
@@ -274,22 +274,22 @@ namespace Droid.Activities
 
                             // One POST goes out per saved answer, each run on the worker. A failed item
                             // keeps the screen open with a message.
-                            foreach (AuditQuestionsActivity.TempList d2 in templist2)
+                            foreach (AuditQuestionsActivity.TempList answer in templist2)
 
                             {
 
-                                var request2 = new RestRequest("CreateAuditReponseItem", Method.POST);
+                                var itemRequest = new RestRequest("CreateAuditReponseItem", Method.POST);
 
 
 
                                 // When an answer has a photo, it is sent as a multipart JPEG at
                                 // quality 100 named after the operator code. Answers without a photo
                                 // go as an ordinary form post.
-                                if (!string.IsNullOrEmpty(d2.ImageUrl))
+                                if (!string.IsNullOrEmpty(answer.ImageUrl))
 
                                 {
 
-                                    Bitmap bitmap = BitmapFactory.DecodeFile(d2.ImageUrl);
+                                    Bitmap bitmap = BitmapFactory.DecodeFile(answer.ImageUrl);
 
                                     byte[] bitmapData;
 
@@ -309,11 +309,11 @@ namespace Droid.Activities
 
 
 
-                                    request2.AddHeader("Content-Type", "multipart/form-data");
+                                    itemRequest.AddHeader("Content-Type", "multipart/form-data");
 
-                                    request2.AddFile("file", bitmapData, "image/jpeg", null);
+                                    itemRequest.AddFile("file", bitmapData, "image/jpeg", null);
 
-                                    request2.AddParameter("ImageName", SubbyData.SubbyCode + ".jpg", ParameterType.GetOrPost);
+                                    itemRequest.AddParameter("ImageName", SubbyData.SubbyCode + ".jpg", ParameterType.GetOrPost);
 
                                 }
 
@@ -321,25 +321,25 @@ namespace Droid.Activities
 
                                 {
 
-                                    request2.AddHeader("content-type", "application/x-www-form-urlencoded");
+                                    itemRequest.AddHeader("content-type", "application/x-www-form-urlencoded");
 
                                 }
 
-                                request2.AddParameter("ApiKey", "YOUR_API_KEY", ParameterType.GetOrPost);
+                                itemRequest.AddParameter("ApiKey", "YOUR_API_KEY", ParameterType.GetOrPost);
 
-                                request2.AddParameter("HeaderID", header.AuditResponseHeaderID, ParameterType.GetOrPost);
+                                itemRequest.AddParameter("HeaderID", header.AuditResponseHeaderID, ParameterType.GetOrPost);
 
-                                request2.AddParameter("ItemID", d2.AITEM, ParameterType.GetOrPost);
+                                itemRequest.AddParameter("ItemID", answer.AITEM, ParameterType.GetOrPost);
 
-                                request2.AddParameter("QuestionResponse", d2.Answer, ParameterType.GetOrPost);
+                                itemRequest.AddParameter("QuestionResponse", answer.Answer, ParameterType.GetOrPost);
 
-                                request2.AddParameter("Notes", d2.Notes, ParameterType.GetOrPost);
+                                itemRequest.AddParameter("Notes", answer.Notes, ParameterType.GetOrPost);
 
 
 
-                                IRestResponse response2 = client.Execute(request2);
+                                IRestResponse itemResponse = client.Execute(itemRequest);
 
-                                uploaded &= response2.IsSuccessful;
+                                uploaded &= itemResponse.IsSuccessful;
 
                             }
 
@@ -384,7 +384,7 @@ namespace Droid.Activities
 
 
 
-            tvCompleted.Text = audit.AuditName;
+            tvAuditName.Text = audit.AuditName;
 
 
 
@@ -392,9 +392,7 @@ namespace Droid.Activities
 
             // The last argument is true here and false on the health and safety screen; the third
             // tells the adapter whether a completed temp record exists.
-            AuditGroupAdapter adapter = new AuditGroupAdapter(this, audit.AuditGroups, temp != null && temp.isDVLA,true);
-
-            _list.Adapter = adapter;
+            _list.Adapter = new AuditGroupAdapter(this, audit.AuditGroups, temp != null && temp.isDVLA,true);
 
         }
 

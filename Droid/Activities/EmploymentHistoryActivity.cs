@@ -120,11 +120,11 @@ namespace Droid.Activities
 
                             Android.Support.V7.App.AlertDialog.Builder alert;
                             alert = new Android.Support.V7.App.AlertDialog.Builder(this);
-                            alert.SetNeutralButton("Add more", (senderAlertSites, argsSites) =>
+                            alert.SetNeutralButton("Add more", (senderAlert, argsAlert) =>
                             {
                                 alert.Create().Hide();
                             });
-                            alert.SetPositiveButton("Complete", (senderAlertSites, argsSites) =>
+                            alert.SetPositiveButton("Complete", (senderAlert, argsAlert) =>
                             {
                                 alert.Create().Hide();
 
@@ -144,7 +144,7 @@ namespace Droid.Activities
                         {
                             Android.Support.V7.App.AlertDialog.Builder alert;
                             alert = new Android.Support.V7.App.AlertDialog.Builder(this);
-                            alert.SetNegativeButton("Ok", (senderAlertSites, argsSites) =>
+                            alert.SetNegativeButton("Ok", (senderAlert, argsAlert) =>
                             {
                                 alert.Create().Hide();
                             });

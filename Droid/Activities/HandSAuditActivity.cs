@@ -115,7 +115,7 @@ namespace Droid.Activities
 
             LocalData.AddData("TempSubbyId", SubbyData.SubContractorsId.ToString());
 
-            TextView tvCompleted = FindViewById<TextView>(Resource.Id.textView11);
+            TextView tvAuditName = FindViewById<TextView>(Resource.Id.textView11);
 
             ListView _list = FindViewById<ListView>(Resource.Id.audit_listView);
 
@@ -151,7 +151,7 @@ namespace Droid.Activities
 
 
 
-            tvCompleted.Text = audit.AuditName;
+            tvAuditName.Text = audit.AuditName;
 
 
 
@@ -229,21 +229,21 @@ namespace Droid.Activities
 
 
 
-                            foreach (AuditQuestionsActivity.TempList d2 in templist2)
+                            foreach (AuditQuestionsActivity.TempList answer in templist2)
 
                             {
 
-                                var request2 = new RestRequest("CreateAuditReponseItem", Method.POST);
+                                var itemRequest = new RestRequest("CreateAuditReponseItem", Method.POST);
 
 
 
                                 // Photos are read from the stored file path and re-encoded as JPEG at
                                 // quality 100, so each upload is a full-size file.
-                                if (!string.IsNullOrEmpty(d2.ImageUrl))
+                                if (!string.IsNullOrEmpty(answer.ImageUrl))
 
                                 {
 
-                                    Bitmap bitmap = BitmapFactory.DecodeFile(d2.ImageUrl);
+                                    Bitmap bitmap = BitmapFactory.DecodeFile(answer.ImageUrl);
 
                                     byte[] bitmapData;
 
@@ -263,11 +263,11 @@ namespace Droid.Activities
 
 
 
-                                    request2.AddHeader("Content-Type", "multipart/form-data");
+                                    itemRequest.AddHeader("Content-Type", "multipart/form-data");
 
-                                    request2.AddFile("file", bitmapData, "image/jpeg", null);
+                                    itemRequest.AddFile("file", bitmapData, "image/jpeg", null);
 
-                                    request2.AddParameter("ImageName", SubbyData.SubbyCode + ".jpg", ParameterType.GetOrPost);
+                                    itemRequest.AddParameter("ImageName", SubbyData.SubbyCode + ".jpg", ParameterType.GetOrPost);
 
                                 }
 
@@ -275,25 +275,25 @@ namespace Droid.Activities
 
                                 {
 
-                                    request2.AddHeader("content-type", "application/x-www-form-urlencoded");
+                                    itemRequest.AddHeader("content-type", "application/x-www-form-urlencoded");
 
                                 }
 
-                                request2.AddParameter("ApiKey", "YOUR_API_KEY", ParameterType.GetOrPost);
+                                itemRequest.AddParameter("ApiKey", "YOUR_API_KEY", ParameterType.GetOrPost);
 
-                                request2.AddParameter("HeaderID", header.AuditResponseHeaderID, ParameterType.GetOrPost);
+                                itemRequest.AddParameter("HeaderID", header.AuditResponseHeaderID, ParameterType.GetOrPost);
 
-                                request2.AddParameter("ItemID", d2.AITEM, ParameterType.GetOrPost);
+                                itemRequest.AddParameter("ItemID", answer.AITEM, ParameterType.GetOrPost);
 
-                                request2.AddParameter("QuestionResponse", d2.Answer, ParameterType.GetOrPost);
+                                itemRequest.AddParameter("QuestionResponse", answer.Answer, ParameterType.GetOrPost);
 
-                                request2.AddParameter("Notes", d2.Notes, ParameterType.GetOrPost);
+                                itemRequest.AddParameter("Notes", answer.Notes, ParameterType.GetOrPost);
 
 
 
-                                IRestResponse response2 = client.Execute(request2);
+                                IRestResponse itemResponse = client.Execute(itemRequest);
 
-                                uploaded &= response2.IsSuccessful;
+                                uploaded &= itemResponse.IsSuccessful;
 
                             }
 

@@ -73,9 +73,7 @@ namespace Droid.Activities
 
 
 
-            string strVersionNum = "v" + APP_VERSION; // dynamic load build version
-
-            txtVersion.Text = strVersionNum;
+            txtVersion.Text = "v" + APP_VERSION; // dynamic load build version
 
 
 
@@ -164,11 +162,11 @@ namespace Droid.Activities
 
         {
 
-            var lteStatus = FindViewById<ImageView>(Resource.Id.imageView4);
+            var netStatus = FindViewById<ImageView>(Resource.Id.imageView4);
 
             var wifiStatus = FindViewById<ImageView>(Resource.Id.imageView6);
 
-            var netStatus = FindViewById<ImageView>(Resource.Id.imageView8);
+            var lteStatus = FindViewById<ImageView>(Resource.Id.imageView8);
 
 
 
@@ -176,7 +174,7 @@ namespace Droid.Activities
 
             {
 
-                lteStatus.SetImageResource(Resource.Drawable.yes_indicator);
+                netStatus.SetImageResource(Resource.Drawable.yes_indicator);
 
             }
 
@@ -184,7 +182,7 @@ namespace Droid.Activities
 
             {
 
-                lteStatus.SetImageResource(Resource.Drawable.no_indicator);
+                netStatus.SetImageResource(Resource.Drawable.no_indicator);
 
             }
 
@@ -212,7 +210,7 @@ namespace Droid.Activities
 
             {
 
-                netStatus.SetImageResource(Resource.Drawable.yes_indicator);
+                lteStatus.SetImageResource(Resource.Drawable.yes_indicator);
 
             }
 
@@ -220,7 +218,7 @@ namespace Droid.Activities
 
             {
 
-                netStatus.SetImageResource(Resource.Drawable.no_indicator);
+                lteStatus.SetImageResource(Resource.Drawable.no_indicator);
 
             }
 

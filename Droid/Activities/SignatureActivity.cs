@@ -77,13 +77,13 @@ namespace Droid.Activities
 
                     // The pad is exported as a black-on-white PNG at scale 1; the two trailing
                     // flags are passed straight to SignaturePad.
-                    using (var bitmap = await signatureView.GetImageStreamAsync(Xamarin.Controls.SignatureImageFormat.Png, Color.Black, Color.White, 1f, true, true))
+                    using (var imageStream = await signatureView.GetImageStreamAsync(Xamarin.Controls.SignatureImageFormat.Png, Color.Black, Color.White, 1f, true, true))
 
                     using (var dest = File.Create(file))
 
                     {
 
-                        await bitmap.CopyToAsync(dest);
+                        await imageStream.CopyToAsync(dest);
 
                     }
 

@@ -51,10 +51,10 @@ namespace Droid.Activities
                 // The file is named from the logged-in user's AuditUserName plus the unpadded
                 // date, so it is overwritten on a repeat the same day.
                 var file = System.IO.Path.Combine(path, userData.AuditUserName + "_" + DateTime.Now.Day + DateTime.Now.Month + DateTime.Now.Year + "_signatureM.png");
-                using (var bitmap = await signatureView.GetImageStreamAsync(Xamarin.Controls.SignatureImageFormat.Png, Color.Black, Color.White, 1f, true, true))
+                using (var imageStream = await signatureView.GetImageStreamAsync(Xamarin.Controls.SignatureImageFormat.Png, Color.Black, Color.White, 1f, true, true))
                 using (var dest = File.Create(file))
                 {
-                    await bitmap.CopyToAsync(dest);
+                    await imageStream.CopyToAsync(dest);
                 }
                 // The path is saved in the same signup record that the operator signature screen
                 // updated.

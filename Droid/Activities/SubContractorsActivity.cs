@@ -64,11 +64,9 @@ namespace Droid.Activities
             {
 
                 // Sorting by descending SubContractorsId shows the most recently added first.
-                var tlist = SubbyList.OrderByDescending(x => x.SubContractorsId).ToList();
+                var sortedSubbies = SubbyList.OrderByDescending(x => x.SubContractorsId).ToList();
 
-                SubbyViewAdapter adapter = new SubbyViewAdapter(this, tlist);
-
-                lvSubbyView.Adapter = adapter;
+                lvSubbyView.Adapter = new SubbyViewAdapter(this, sortedSubbies);
 
             }
 

@@ -127,12 +127,12 @@ namespace Droid.Fragments
                 if(spBankPaymentType.SelectedItem.ToString() == "Cheque")
                 {
                     FragmentTransaction OperatorTransaction = Activity.SupportFragmentManager.BeginTransaction();
-                    var contract = new DrivingFragment();
-                    OperatorTransaction.Replace(Resource.Id.content_frame, contract);
+                    var pageThree = new DrivingFragment();
+                    OperatorTransaction.Replace(Resource.Id.content_frame, pageThree);
                     OperatorTransaction.AddToBackStack(null);
                     OperatorTransaction.Commit();
 
-                    ((AppCompatActivity)(object)Activity).SupportActionBar.Title = "Driving and Docs (3/5)";
+                    ((AppCompatActivity)Activity).SupportActionBar.Title = "Driving and Docs (3/5)";
                 } 
                 else
                 {                    
@@ -209,12 +209,12 @@ namespace Droid.Fragments
                                     });
 
                                     FragmentTransaction OperatorTransaction = Activity.SupportFragmentManager.BeginTransaction();
-                                    var contract = new DrivingFragment();
-                                    OperatorTransaction.Replace(Resource.Id.content_frame, contract);
+                                    var pageThree = new DrivingFragment();
+                                    OperatorTransaction.Replace(Resource.Id.content_frame, pageThree);
                                     OperatorTransaction.AddToBackStack(null);
                                     OperatorTransaction.Commit();
 
-                                    ((AppCompatActivity)(object)Activity).SupportActionBar.Title = "Driving and Docs (3/5)";
+                                    ((AppCompatActivity)Activity).SupportActionBar.Title = "Driving and Docs (3/5)";
                                 }
 
                             }
@@ -245,35 +245,35 @@ namespace Droid.Fragments
 
         private PageTwoResponse ValidateModel(UploadSubContractorModel model)
         {
-            PageTwoResponse server_obj = new PageTwoResponse() { Status = false };
+            PageTwoResponse response = new PageTwoResponse() { Status = false };
 
             if (string.IsNullOrEmpty(model.BankName) && spBankPaymentType.SelectedItem.ToString() != "Cheque")
             {
-                server_obj.Message = "Bank name is required";
-                server_obj.EditControl = txtBankName;
+                response.Message = "Bank name is required";
+                response.EditControl = txtBankName;
 
-                return server_obj;
+                return response;
             }
 
             if (string.IsNullOrEmpty(model.BankAccountNumber) && spBankPaymentType.SelectedItem.ToString() != "Cheque")
             {
-                server_obj.Message = "Bank account number is required";
-                server_obj.EditControl = txtBankAccountNumber;
+                response.Message = "Bank account number is required";
+                response.EditControl = txtBankAccountNumber;
 
-                return server_obj;
+                return response;
             }
 
             if (string.IsNullOrEmpty(model.BankSortCode) && spBankPaymentType.SelectedItem.ToString() != "Cheque")
             {
-                server_obj.Message = "Bank sort code is required";
-                server_obj.EditControl = txtBankSortCode;
+                response.Message = "Bank sort code is required";
+                response.EditControl = txtBankSortCode;
 
-                return server_obj;
+                return response;
             }
 
-            server_obj.Status = true;
+            response.Status = true;
 
-            return server_obj;
+            return response;
         }
 
         private class PageTwoResponse
@@ -287,7 +287,7 @@ namespace Droid.Fragments
         {
             base.OnResume();
 
-            ((AppCompatActivity)(object)Activity).SupportActionBar.Title = "Bank Details (2/5)";
+            ((AppCompatActivity)Activity).SupportActionBar.Title = "Bank Details (2/5)";
         }
     }
 }

@@ -101,7 +101,7 @@ namespace Droid.Fragments
                     var response = db.Update_Signup(model);
 
                     Android.Support.V4.App.FragmentTransaction transaction = Activity.SupportFragmentManager.BeginTransaction();
-                    NextOfKinFragment pageFive = new NextOfKinFragment() as NextOfKinFragment;
+                    NextOfKinFragment pageFive = new NextOfKinFragment();
 
                     transaction.Replace(Resource.Id.content_frame, pageFive);
                     // Adding this to the back stack lets Back return to this page. OnResume then
@@ -136,9 +136,9 @@ namespace Droid.Fragments
 
         private void ShowCalendarPicker()
         {
-            var frag = DatePickerFragment.NewInstance(delegate (DateTime dd)
+            var frag = DatePickerFragment.NewInstance(delegate (DateTime date)
             {
-                txtVatReturnsDueDate.Text = dd.ToShortDateString();
+                txtVatReturnsDueDate.Text = date.ToShortDateString();
             });
 
             // The child fragment manager is not used, so the picker is shown on the activity-level

@@ -32,7 +32,7 @@ namespace Droid.Fragments
         {
             view = inflater.Inflate(Resource.Layout.Layout_Franchies_Contract, container, false);
 
-            Switch interestCheck = view.FindViewById<Switch>(Resource.Id.switchTerms);
+            Switch termsSwitch = view.FindViewById<Switch>(Resource.Id.switchTerms);
             Button btnAcceptContract = view.FindViewById<Button>(Resource.Id.btnAcceptContract);
             // The button starts disabled and only the switch handler enables it. Its text and
             // enabled state must stay in step with the switch in both branches.
@@ -43,14 +43,14 @@ namespace Droid.Fragments
             btnAcceptContract.Click += (c, e) =>
             {
                 Android.Support.V4.App.FragmentTransaction transaction = Activity.SupportFragmentManager.BeginTransaction();
-                SignupFragment pageTwo = new SignupFragment() as SignupFragment;
+                SignupFragment pageTwo = new SignupFragment();
 
                 transaction.Replace(Resource.Id.content_frame, pageTwo);
                 transaction.AddToBackStack(null);
                 transaction.Commit();
             };
 
-            interestCheck.CheckedChange += (sender, e) =>
+            termsSwitch.CheckedChange += (sender, e) =>
             {
                 if (e.IsChecked)
                 {
@@ -73,7 +73,7 @@ namespace Droid.Fragments
         /// </summary>
         public async override void OnViewCreated(View view, Bundle savedInstanceState)
         {
-            AlertsExt alert = new AlertsExt();
+            AlertsExt alerts = new AlertsExt();
             // Kept for the worker, which may finish after Back has detached this fragment.
             var activity = Activity;
 
@@ -82,7 +82,7 @@ namespace Droid.Fragments
             Activity.RunOnUiThread(
             () => 
             {
-                this.alert = alert.ShowProgress(this.Activity);
+                this.alert = alerts.ShowProgress(this.Activity);
             });
 
             DatabaseService db = new DatabaseService();

@@ -114,24 +114,23 @@ namespace Droid.Fragments
 
             var data = db.Get_CachData();
 
-            // Despite its name, this adapter fills the insurance excess band spinner. Entries read
-            // as BandID, then " - ", then BandName, for example "2 - Standard".
-            var spCountryOfIssueAdapter = new ArrayAdapter<string>(Activity, Android.Resource.Layout.SimpleSpinnerItem,
+            // Entries read as BandID, then " - ", then BandName, for example "2 - Standard".
+            var spInsuranceExcessBandAdapter = new ArrayAdapter<string>(Activity, Android.Resource.Layout.SimpleSpinnerItem,
                 data.InsuranceExcessBands.Select(x => x.BandID + " - " + x.BandName).ToArray());
 
-            spCountryOfIssueAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleListItem1);
+            spInsuranceExcessBandAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleListItem1);
 
-            spInsuranceExcessBand.Adapter = spCountryOfIssueAdapter;
+            spInsuranceExcessBand.Adapter = spInsuranceExcessBandAdapter;
 
 
             //Country
             var countries = Droid.Helpers.LocalData.GetCountries(); ;
 
-            var spInsuranceBandAdapter = new ArrayAdapter<string>(Activity, Android.Resource.Layout.SimpleSpinnerItem, countries);
+            var spCountryOfIssueAdapter = new ArrayAdapter<string>(Activity, Android.Resource.Layout.SimpleSpinnerItem, countries);
 
-            spInsuranceBandAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleListItem1);
+            spCountryOfIssueAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleListItem1);
 
-            spDrivingLicenseCountryOfIssue.Adapter = spInsuranceBandAdapter;
+            spDrivingLicenseCountryOfIssue.Adapter = spCountryOfIssueAdapter;
             // IndexOf returns -1 when the saved country is empty or not in the list. The selection
             // then falls back to the spinner default.
             spDrivingLicenseCountryOfIssue.SetSelection(countries.ToList().IndexOf(model.DrivingLicenseCountryOfIssue));
@@ -200,7 +199,7 @@ namespace Droid.Fragments
 
                     Android.Support.V4.App.FragmentTransaction transaction = Activity.SupportFragmentManager.BeginTransaction();
 
-                    BussinesFragment pageFour = new BussinesFragment() as BussinesFragment;
+                    BussinesFragment pageFour = new BussinesFragment();
 
                     transaction.Replace(Resource.Id.content_frame, pageFour);
                     transaction.AddToBackStack(null);
@@ -239,7 +238,7 @@ namespace Droid.Fragments
         private void ShowCalendarPicker(object sender)
         {
 
-            var frag = DatePickerFragment.NewInstance(delegate (DateTime dd)
+            var frag = DatePickerFragment.NewInstance(delegate (DateTime date)
             {
 
                 ImageButton btn = (ImageButton)sender;
@@ -247,16 +246,16 @@ namespace Droid.Fragments
                 switch (btn.Id)
                 {
                     case Resource.Id.btnDLHeldFrom:
-                        txtDrivingLicenseHeldFrom.Text = dd.ToShortDateString();
+                        txtDrivingLicenseHeldFrom.Text = date.ToShortDateString();
                         break;
                     case Resource.Id.btnDLExpiry:
-                        txtDrivingLicenceExpiry.Text = dd.ToShortDateString();
+                        txtDrivingLicenceExpiry.Text = date.ToShortDateString();
                         break;
                     case Resource.Id.btnCBTExpDate:
-                        txtCBTExpDate.Text = dd.ToShortDateString();
+                        txtCBTExpDate.Text = date.ToShortDateString();
                         break;
                     case Resource.Id.btnVisaExpiryDate:
-                        txtVisaExpiryDate.Text = dd.ToShortDateString();
+                        txtVisaExpiryDate.Text = date.ToShortDateString();
                         break;
                 }
             });

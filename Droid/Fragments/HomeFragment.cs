@@ -29,9 +29,7 @@ namespace Droid.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.Layout_Home, container, false);
-
-            return view;
+            return inflater.Inflate(Resource.Layout.Layout_Home, container, false);
         }
     }
 }

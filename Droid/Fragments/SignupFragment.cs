@@ -81,7 +81,7 @@ namespace Droid.Fragments
 
             view.FindViewById<ImageButton>(Resource.Id.btnDOB).Click += (c, e) =>
             {
-                DatePickerFragment.NewInstance(delegate (DateTime dd) { txtDOB.Text = dd.ToShortDateString(); }).Show(FragmentManager, Tag);
+                DatePickerFragment.NewInstance(delegate (DateTime date) { txtDOB.Text = date.ToShortDateString(); }).Show(FragmentManager, Tag);
             };
 
             view.FindViewById<Button>(Resource.Id.btnFindAddress).Click += async (c, e) =>
