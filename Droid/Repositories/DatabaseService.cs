@@ -477,7 +477,7 @@ namespace Droid.Repositories
                 SQLiteConnection db = new SQLiteConnection(path);
                 lock (databaseLock)
                 {
-                    var sub = db.Table<SubContractors>().ToList();
+                    var subbies = db.Table<SubContractors>().ToList();
                     // The images table is created on demand here because the per-subcontractor
                     // queries below would throw without it.
                     if (!IsTableExists(db, "SubContractorImages"))
@@ -485,18 +485,18 @@ namespace Droid.Repositories
                         db.CreateTable<SubContractorImages>();
                     }
 
-                    foreach (var i in sub)
+                    foreach (var subby in subbies)
                     {
-                        var subimg = db.Table<SubContractorImages>().Where(x => x.SubbyCode == i.SubbyCode).ToList();
+                        var subimg = db.Table<SubContractorImages>().Where(x => x.SubbyCode == subby.SubbyCode).ToList();
                         var allImages = db.Table<SubContractorImages>().ToList();
                         if (subimg.Count() > 0)
                         {
-                            i.Documents = JsonConvert.SerializeObject(subimg);
+                            subby.Documents = JsonConvert.SerializeObject(subimg);
                         }
                     }
 
                     db.Close();
-                    return sub;
+                    return subbies;
                 }
             }
             catch (Exception)
