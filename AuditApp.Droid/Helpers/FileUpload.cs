@@ -29,9 +29,15 @@ namespace AuditApp.Droid.Helpers
         private static int uploadProgress = 0;
         private static string ImageUrl = "";
 
+        // The AUDIT_STORAGE setting, a connection string, points the uploads at another account.
+        private static CloudStorageAccount StorageAccount()
+        {
+            return Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
+        }
+
         public static async Task<string> UploadToBlobNoprogress(string filePath)
         {
-            var storageAccount = Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
+            var storageAccount = StorageAccount();
             var blobClient = storageAccount.CreateCloudBlobClient();
 
             var sharedPolicy = new SharedAccessAccountPolicy()
@@ -64,7 +70,7 @@ namespace AuditApp.Droid.Helpers
 
         public static async Task<string> UploadToBlob(string filePath, Activity context)
         {
-            var storageAccount = Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
+            var storageAccount = StorageAccount();
             var blobClient = storageAccount.CreateCloudBlobClient();
 
             var sharedPolicy = new SharedAccessAccountPolicy()
@@ -175,7 +181,7 @@ namespace AuditApp.Droid.Helpers
                 alert.SetCancelable(false);
                 _dialog = alert.Show();
 
-                var storageAccount = Environment.GetEnvironmentVariable("AUDIT_STORAGE") is string storage ? CloudStorageAccount.Parse(storage) : new CloudStorageAccount(new StorageCredentials("YOUR_STORAGE_ACCOUNT_NAME", "YOUR_STORAGE_ACCOUNT_KEY"), useHttps: true);
+                var storageAccount = StorageAccount();
                 var blobClient = storageAccount.CreateCloudBlobClient();
 
                 var sharedPolicy = new SharedAccessAccountPolicy()
